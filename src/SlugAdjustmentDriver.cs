@@ -769,6 +769,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
+                SourceDetailsSet();
                 return (mCarrierSerialNum);
             }
         }
