@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.SS;
 using Stubs;
@@ -231,6 +233,39 @@ namespace Tests
                 "SERVice:CALibrate:SOURce:CAL:ARRay:SIZE? \"SRC_FREQUENCY_INDEX\"", "SERVice:CALibrate:STORe -1", "SERV:CAL:STOR SRC_GAIN",
                 "SERVice:CALibrate:SOURce:WRITe:EEPRom:CAL", "SERVice:CALibrate:SOURce:CAL:ARRay:RESTore",
                 "SERVice:CALibrate:SOURce:CAL:REFResh", "SERV:CAL:SOUR:CAL:OVER:CLE" }, io.Sent);
+        }
+
+        /// <summary>
+        /// A transport whose first write fails, as a busy instrument's might.
+        /// </summary>
+        class FirstWriteFails : IDirectIO
+        {
+            public SimulatedInstrument Instrument = new SimulatedInstrument();
+            bool mFailed;
+
+            public void WriteDevice(string command)
+            {
+                if (!mFailed) { mFailed = true; throw new IOException("busy"); }
+                Instrument.WriteDevice(command);
+            }
+
+            public void WriteBytes(byte[] data) { Instrument.WriteBytes(data); }
+            public void ReadDevice(ref string readBuf) { Instrument.ReadDevice(ref readBuf); }
+            public void ReadDevice(string command, ref List<string> readList) { Instrument.ReadDevice(command, ref readList); }
+            public byte[] ReadBytes(int length) { return Instrument.ReadBytes(length); }
+            public double TimeOutmSec { get; set; }
+        }
+
+        [Fact]
+        public void J34_CalArrays_WriteCalRetriesAFailedWrite()
+        {
+            FirstWriteFails io = new FirstWriteFails();
+            SlugAdjustmentDriver slug = new SlugAdjustmentDriver(new SimulatedInstrument());
+            slug.DirectIO = io;
+
+            slug.WriteCal("SRC_IQ_FREQUENCY_INDEX", 0, 2);
+
+            Assert.Equal(new[] { "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_IQ_FREQUENCY_INDEX\",0,2000" }, io.Instrument.Sent);
         }
 
         [Fact]
