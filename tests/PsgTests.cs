@@ -9,16 +9,11 @@ namespace Tests
 {
     public class PsgTests
     {
-        static PsgAdjustmentDriver Psg(SimulatedInstrument io)
-        {
-            return new PsgAdjustmentDriver(io);
-        }
-
         [Fact]
         public void J6_PowerOnPreset_PsgPresetsAndPollsUntilOnline()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
             psg.TimeOut_ms = 3000;
 
             psg.PowerOnPreset();
@@ -43,7 +38,7 @@ namespace Tests
             io.Answer("freq? min", "250E3");
             io.Answer("source:lbfilter?", "1");
             io.Answer("Freq:LBP?", "WIDE");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.Frequency_MHz = 2000;
             Assert.Equal(2000, psg.Frequency_MHz);
@@ -96,7 +91,7 @@ namespace Tests
         public void J8_Output_OptionAndModelGatedMembersDoNothingWithout()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "UNT");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.LBFilterOn = true;
             psg.H18DownConvOn = true;
@@ -120,7 +115,7 @@ namespace Tests
             SimulatedInstrument io = Sim.Instrument(model);
             io.Answer(":SOUR:DM:STAT?", dmState);
             io.Answer("dm:mod:att:ext:lev?", "0.5");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
             psg.IQAutoAttenConfiguration = config;
             io.Sent.Clear();
 
@@ -139,7 +134,7 @@ namespace Tests
             io.Answer("dm:mod:att:ext:lev?", "0.25");
             io.Answer("dm:mod:att:auto?", "1");
             io.Answer("DM:MOD:ATT?", "10");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.DigModSource = DigModSourceEnum.Ext;
             Assert.Equal(DigModSourceEnum.Ext, psg.DigModSource);
@@ -161,7 +156,7 @@ namespace Tests
         public void J9_DigitalModulation_CalSourceAssertsItsLatches()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.DigModSource = DigModSourceEnum.Cal;
 
@@ -174,7 +169,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             io.Answer("dm:mod:att:ext:lev?", "0.25");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.DigModSource = DigModSourceEnum.Aux;
 
@@ -190,7 +185,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "016");
             io.Answer(":SOUR:DM:STAT?", "1");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.DigModSource = DigModSourceEnum.WdmPb;
             psg.DigModSource = DigModSourceEnum.Int;
@@ -204,7 +199,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "UNT");
             io.Answer(":SOUR:DM:STAT?", "0");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
             psg.DigModSource = DigModSourceEnum.Pbb;
 
             Exception wideband = Assert.Throws<Exception>(() => psg.DigModSource = DigModSourceEnum.WdmPb);
@@ -222,7 +217,7 @@ namespace Tests
             io.Answer("diag:latch:sel?", "\"other\"", "IQM: GAIN");
             io.Answer("diag:latch:val?", "7");
             io.Answer("diag:bloc:abus:aver?", "0.25");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.WriteLatch("IQM: GAIN", 5);
             psg.WriteLatch("IQM: GAIN", "1.5");
@@ -246,7 +241,7 @@ namespace Tests
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("*IDN?", "Maker,E8257D,SN0001," + firmware);
             io.Answer("diag:bloc:abus:aver?", "1");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.ReadAbus("RF: DET", 5, 3.5, 0);
 
@@ -258,7 +253,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("FM:DEV?", "100000");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.TurnOnAnalogModulation(PsgAnalogModulationPathEnum.FM, PsgAnalogModulationSourceEnum.Ext1);
             psg.FmDeviation_kHz = 100;
@@ -284,7 +279,7 @@ namespace Tests
         public void J11_AnalogModulation_CouplingRefusedWithoutExternalPath(PsgAnalogModulationPathEnum path, PsgAnalogModulationSourceEnum source)
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
             psg.TurnOnAnalogModulation(path, source);
             io.Sent.Clear();
 
@@ -297,7 +292,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             io.Answer("RAD:CUST:ALPH?", "0.35");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.TurnOnRealTimeCustomIQMod(CustomIQModDataSequenceEnum.PN9, CustomIQModFilterTypeEnum.Rnyquist, CustomIQModulationType.Qpsk, 1E6);
             psg.CustomIQModFilterAlpha = 0.35;
@@ -315,7 +310,7 @@ namespace Tests
         public void J12_CustomIq_AlphaOutsideZeroToOneIsRefused()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.CustomIQModFilterAlpha = 0;
             psg.CustomIQModFilterAlpha = 1;
@@ -331,7 +326,7 @@ namespace Tests
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("SERV:PRODUCTION:CAL?", "1.5", "2.5", "3.5");
             io.Answer("SERV:PROD:CAL:SIZE?", "2");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.WriteCal("A", 2, 1.25);
             psg.WriteCalArray("A", new List<double> { 1, 2 });
@@ -358,7 +353,7 @@ namespace Tests
         public void J13_CalArrays_ReadCalFailureNamesArrayAndIndex()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             Exception error = Assert.Throws<Exception>(() => psg.ReadCal("A", 3));
 
@@ -378,7 +373,7 @@ namespace Tests
         public void J14_PowerLevels_VerniersAndMaxSpecPower()
         {
             SimulatedInstrument io = PowerInstrument("E8257D", "520");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             double[] levels = new double[7];
             VernierLevelEnum[] names = { VernierLevelEnum.NoModVer, VernierLevelEnum.MedRange, VernierLevelEnum.HighRange,
@@ -399,7 +394,7 @@ namespace Tests
         [InlineData("E8257D", "550", 10, 15, 20, 5, 0)]
         public void J14_PowerLevels_VerniersByModelAndOptions(string model, string options, double noModVer, double medRange, double highRange, double noModOff, double lowRange)
         {
-            PsgAdjustmentDriver psg = Psg(PowerInstrument(model, options));
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(PowerInstrument(model, options));
 
             Assert.Equal(noModVer, psg.GetVernier(VernierLevelEnum.NoModVer));
             Assert.Equal(medRange, psg.GetVernier(VernierLevelEnum.MedRange));
@@ -415,7 +410,7 @@ namespace Tests
         {
             SimulatedInstrument io = PowerInstrument("E8257D", "1E1");
             io.Answer("pow:att:auto?", autoAtten);
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.SetVernier(VernierLevelEnum.NoModOff);
 
@@ -440,7 +435,7 @@ namespace Tests
             SimulatedInstrument io = PowerInstrument(model, options, firmware);
             io.Answer("FREQ:LBP?", state);
             io.Answer(":SOUR:DM:STAT?", state);
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             Assert.Equal(expected, psg.GetMaxSpecPower(freq, force));
         }
@@ -450,7 +445,7 @@ namespace Tests
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("serv:prod:card:data? \"CPU\"", "\"OPT 113,E8257D-113,US1234,V160\"");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             Assert.Equal("E8257D-113", psg.ModulePartNumber(PsgBoardNameEnum.Cpu));
             Assert.Equal("US1234", psg.ModuleSerialNumber(PsgBoardNameEnum.Cpu));
@@ -462,7 +457,7 @@ namespace Tests
         public void J15_ModuleHeaders_UnknownBoardAndSilentCardThrow()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             Exception unknown = Assert.Throws<Exception>(() => psg.ModuleVuf((PsgBoardNameEnum)99));
             Exception silent = Assert.Throws<Exception>(() => psg.ModuleVuf(PsgBoardNameEnum.SiRt));
@@ -475,7 +470,7 @@ namespace Tests
         public void J16_Adjustments_SendTheirCommands()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.DoPowerSearch();
             psg.PerformUserClampAdjustment();
@@ -488,7 +483,7 @@ namespace Tests
         public void J17_IqCirclePoint_WritesDacAndPolarityLatches()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.IqCirclePoint(psg, 3, "IQ MUX", 0, 1.0);
             psg.IqCirclePoint(psg, 0, "IQ MUX I", 0, 3.0);
@@ -510,7 +505,7 @@ namespace Tests
         public void J17_IqCirclePoint_PositionsAndPolarities(int position, string latches)
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             psg.IqCirclePoint(psg, position, "IQ MUX", 0, 1.0);
 
@@ -521,7 +516,7 @@ namespace Tests
         public void J17_IqCirclePoint_InvalidPositionThrowsBeforeWriting()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
-            PsgAdjustmentDriver psg = Psg(io);
+            PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
 
             Assert.Throws<Exception>(() => psg.IqCirclePoint(psg, 10, "IQ MUX", 0, 1.0));
             Assert.Throws<Exception>(() => psg.IqCirclePoint(psg, -1, "IQ MUX"));
