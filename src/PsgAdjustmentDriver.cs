@@ -504,10 +504,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                // The clamped value is computed but the command sends the raw value, so the 0 to
-                // 40 dB range is not enforced here.
                 double doubleValue = Math.Max(Math.Min(40, value), 0);
-                WriteDevice("DM:MODulation:ATTen " + value);
+                WriteDevice("DM:MODulation:ATTen " + doubleValue);
             }
         }
 
@@ -1146,10 +1144,9 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
 
 
-            // Reads the SiHc module's header firmware field and takes three characters from index
-            // 2 as a number; a field shorter than five characters or with non-digits there throws
-            // before any limit is worked out.
-            bool fwGt150 = System.Convert.ToInt16(this.ModuleVuf(sd.PsgBoardNameEnum.SiHc).Substring(2, 3)) >= 150 ? true : false;
+            // Reads the SiHc module's header firmware field ("VUF160") and takes the three digits
+            // after "VUF" as a number.
+            bool fwGt150 = System.Convert.ToInt16(this.ModuleVuf(sd.PsgBoardNameEnum.SiHc).Substring(3, 3)) >= 150 ? true : false;
 
             // The per-option tables below apply unless firmware is at least 150, the frequency is
             // at or below 3200 MHz and the unit counts as high power; only that last case uses the
@@ -1339,9 +1336,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                     } // end of high powered
                 }
 
-                // When firmware is at least 150 and the unit is high power, this block is skipped
-                // even above 3200 MHz, so an earlier block or the -999 start value stands.
-                if ((isExtndUpto67 || isUpto70) & !(fwGt150 & isHighPower))
+                if (isExtndUpto67 || isUpto70)
                 {
                     if (!isHighPower)
                     {

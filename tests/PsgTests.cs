@@ -149,7 +149,7 @@ namespace Tests
 
             Assert.Equal(new[] { ":SOUR:DM:STAT 1", "source:dm:external:source Ext", "*IDN?", ":SOUR:DM:STAT?", "dm:mod:att:ext IQ",
                 "dm:mod:att:ext Ext", "dm:mod:att:ext:lev:meas", "dm:mod:att:ext:lev:meas", "dm:mod:att:ext:lev?",
-                "dm:mod:att:auto off", "dm:mod:att:auto?", "DM:MODulation:ATTen 50", "DM:MOD:ATT?" }, io.Sent);
+                "dm:mod:att:auto off", "dm:mod:att:auto?", "DM:MODulation:ATTen 40", "DM:MOD:ATT?" }, io.Sent);
         }
 
         [Fact]
@@ -360,12 +360,12 @@ namespace Tests
             Assert.Contains("read A at array index 3", error.Message);
         }
 
-        static SimulatedInstrument PowerInstrument(string model, string options, string firmware = " V140")
+        static SimulatedInstrument PowerInstrument(string model, string options, string firmware = "VUF140")
         {
             SimulatedInstrument io = Sim.Instrument(model, options);
             io.Answer("DIAGnostic:BLOCk:ATTenuation:TRIP?", "10");
             io.Answer("pow:att:auto?", "1");
-            io.Answer("serv:prod:card:data? \"PAR SLOT 3\"", "\"OPT 1, E8257-60001, US1234," + firmware + "\"");
+            io.Answer("serv:prod:card:data? \"PAR SLOT 3\"", "\"OPT 1,E8257-60001,US1234," + firmware + "\"");
             return io;
         }
 
@@ -418,18 +418,20 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("E8257D", "520", " V140", 5000, false, "", 15)]
-        [InlineData("E8257D", "521,1EU", " V140", 5000, false, "", 28)]
-        [InlineData("E8257D", "540,1E1", " V140", 10000, false, "", 10)]
-        [InlineData("E8257D", "567", " V140", 25000, true, "", 11)]
-        [InlineData("E8267D", "540", " V140", 10000, false, "1", 11)]
-        [InlineData("E8257D", "520", " V160", 300, true, "", 20)]
-        [InlineData("E8257D", "520", " V140", 0.1, true, "", 9)]
-        [InlineData("E8257D", "520,H1K", " V140", 0.1, true, "", 7)]
-        [InlineData("E8257D", "520,H18", " V140", 50, true, "WIDE", 14.5)]
-        [InlineData("E8257D", "520,H18", " V140", 1000, true, "NORM", 18)]
-        [InlineData("E8257D", "520,HTS,1EM", " V140", 5000, true, "NORM", 21.5)]
-        [InlineData("E8257D", "520,HAR", " V140", 5000, true, "LNO", 16)]
+        [InlineData("E8257D", "520", "VUF140", 5000, false, "", 15)]
+        [InlineData("E8257D", "521,1EU", "VUF140", 5000, false, "", 28)]
+        [InlineData("E8257D", "540,1E1", "VUF140", 10000, false, "", 10)]
+        [InlineData("E8257D", "567", "VUF140", 25000, true, "", 11)]
+        [InlineData("E8257D", "567", "VUF160", 25000, true, "", 13)]
+        [InlineData("E8257D", "550", "VUF160", 10000, true, "", 17)]
+        [InlineData("E8267D", "540", "VUF140", 10000, false, "1", 11)]
+        [InlineData("E8257D", "520", "VUF160", 300, true, "", 20)]
+        [InlineData("E8257D", "520", "VUF140", 0.1, true, "", 9)]
+        [InlineData("E8257D", "520,H1K", "VUF140", 0.1, true, "", 7)]
+        [InlineData("E8257D", "520,H18", "VUF140", 50, true, "WIDE", 14.5)]
+        [InlineData("E8257D", "520,H18", "VUF140", 1000, true, "NORM", 18)]
+        [InlineData("E8257D", "520,HTS,1EM", "VUF140", 5000, true, "NORM", 21.5)]
+        [InlineData("E8257D", "520,HAR", "VUF140", 5000, true, "LNO", 16)]
         public void J14_PowerLevels_MaxSpecPowerByOptionsFirmwareAndPath(string model, string options, string firmware, double freq, bool force, string state, double expected)
         {
             SimulatedInstrument io = PowerInstrument(model, options, firmware);
