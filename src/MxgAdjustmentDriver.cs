@@ -411,8 +411,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         private void SelectLatch(string latchName)
         {
             // The select command is sent only when the name differs from the last one sent
-            // (ordinal compare). This saves a bus write per repeated latch access. It depends on
-            // nothing else changing the selection behind this cache.
+            // (ordinal compare). This saves a bus write per repeated latch access.
             if (latchName.CompareTo(mLastAccessedLatchName) != 0)
             {
                 WriteDevice(string.Format("diag:latch:sel \"{0}\"", latchName));
@@ -468,22 +467,22 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public void LockLatch(string latchName)
         {
-            // This selects with its own command and leaves mLastAccessedLatchName untouched.
             WriteDevice(string.Format("diag:latch:select \"{0}\"", latchName));
+            mLastAccessedLatchName = latchName;
             WriteDevice("SERV:PROD:LATC:LOCK 1");
         }
 
         public void UnlockLatch(string latchName)
         {
-            // This selects with its own command and leaves mLastAccessedLatchName untouched.
             WriteDevice(string.Format("diag:latch:select \"{0}\"", latchName));
+            mLastAccessedLatchName = latchName;
             WriteDevice("SERV:PROD:LATC:LOCK 0");
         }
 
         public bool LockLatchState(string latchName)
         {
-            // This selects with its own command and leaves mLastAccessedLatchName untouched.
             WriteDevice(string.Format("diag:latch:select \"{0}\"", latchName));
+            mLastAccessedLatchName = latchName;
             return (QueryDevice("SERV:PROD:LATC:LOCK?") == "1");            
         }
         #endregion Methods - Latch Lock & Unlock & Check State
@@ -963,6 +962,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public void CalAbusNode(string abusNode, int numAverage, int period)
         {
             WriteDevice(string.Format("diag:bloc:abus \"{0}\";", abusNode));
+            mAbusNode = abusNode;
             MiscUtils.sleep(100);
             WriteDevice(string.Format("diag:bloc:abus:cal {0},{1}", numAverage, period));
             OperationComplete(20000);
@@ -974,6 +974,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public void ZeroAbusNode()
         {
             WriteDevice(string.Format("diag:bloc:abus \"{0}\";", "RF: REF_GND"));
+            mAbusNode = "RF: REF_GND";
         }
 
         /// <summary>
@@ -1238,7 +1239,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         /// <summary>
         /// 
         /// </summary>
-        public virtual void PowerOnPreset()
+        public override void PowerOnPreset()
         {
             int tempTimeOut = TimeOut_ms;
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Presetting DUT ...", 30);

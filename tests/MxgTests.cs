@@ -36,7 +36,8 @@ namespace Tests
             mxg.ReadAbus("RF: DET", 1, 1, 0);
             io.Sent.Clear();
 
-            mxg.PowerOnPreset();
+            SourceDutBase source = mxg;
+            source.PowerOnPreset();
             mxg.ReadAbus("RF: DET", 1, 1, 0);
 
             Assert.Equal(new[] { "SYST:PON:TYPE PRESET", "SYST:PRES:TYPE NORMAL", "SERV:PRODUCTION:PUP", "*OPC?",
@@ -226,6 +227,21 @@ namespace Tests
                 "diag:latch:select \"RF: B\"", "SERV:PROD:LATC:LOCK 0", "diag:latch:select \"RF: B\"", "SERV:PROD:LATC:LOCK?",
                 "diag:bloc:abus \"RF: DET\"", "diag:bloc:abus:aver? 10,2", "diag:bloc:abus:aver? 10,2",
                 "diag:bloc:abus \"RF: DET\";", "diag:bloc:abus:cal 4,8", "*OPC?", "diag:bloc:abus \"RF: REF_GND\";" }, io.Sent);
+            io.Sent.Clear();
+
+            mxg.WriteLatch("RF: B", 1);
+            mxg.LockLatch("RF: C");
+            mxg.WriteLatch("RF: B", 7);
+            mxg.ReadAbus("RF: VTUNE", 1, 1, 0);
+            mxg.CalAbusNode("RF: EXT_PWR_IN", 4, 8);
+            mxg.ReadAbus("RF: VTUNE", 1, 1, 0);
+            mxg.ZeroAbusNode();
+            mxg.ReadAbus("RF: VTUNE", 1, 1, 0);
+
+            Assert.Equal(new[] { "diag:latch:val 1", "diag:latch:select \"RF: C\"", "SERV:PROD:LATC:LOCK 1", "diag:latch:sel \"RF: B\"",
+                "diag:latch:val 7", "diag:bloc:abus \"RF: VTUNE\"", "diag:bloc:abus:aver? 1,1", "diag:bloc:abus \"RF: EXT_PWR_IN\";",
+                "diag:bloc:abus:cal 4,8", "*OPC?", "diag:bloc:abus \"RF: VTUNE\"", "diag:bloc:abus:aver? 1,1",
+                "diag:bloc:abus \"RF: REF_GND\";", "diag:bloc:abus \"RF: VTUNE\"", "diag:bloc:abus:aver? 1,1" }, io.Sent);
         }
 
         [Theory]
