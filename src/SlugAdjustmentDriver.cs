@@ -366,15 +366,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         }
         /// <summary>
         /// Writes the whole row in one command as "name",start,v1,v2,... with the same x1000
-        /// scaling. The scaled set here also includes SRC_DETECTOR_POWER, which WriteCal does not
-        /// scale.
+        /// scaling as WriteCal.
         /// </summary>
         private void WriteCalRow(string calArrayName, int startIndex, List<double> calArrayRow)
         {
             double multiplier = 1;
             if ((calArrayName == "SRC_ATTEN_FLATNESS") || (calArrayName == "SRC_NOM_VERNIER_POWER") ||
-                (calArrayName == "SRC_FREQUENCY_INDEX") || (calArrayName == "SRC_IQ_FREQUENCY_INDEX") ||
-                (calArrayName == "SRC_DETECTOR_POWER"))
+                (calArrayName == "SRC_FREQUENCY_INDEX") || (calArrayName == "SRC_IQ_FREQUENCY_INDEX"))
             {
                 multiplier = 1000;
             }

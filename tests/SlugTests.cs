@@ -208,7 +208,7 @@ namespace Tests
             slug.WriteCal("SRC_ATTEN_FLATNESS", 2, 1.25);
             slug.WriteCal("SRC_GAIN", 2, 1.25);
             slug.WriteCalArray("SRC_DETECTOR_POWER", new List<double> { 1, 2 });
-            slug.WriteCalArray("SRC_GAIN", new List<List<double>> { new List<double> { 1, 2 }, new List<double> { 3, 4 } });
+            slug.WriteCalArray("SRC_ATTEN_FLATNESS", new List<List<double>> { new List<double> { 1, 2 }, new List<double> { 3, 4 } });
             slug.InitAndWriteCalArray("SRC_GAIN", new List<double> { 0, 0 }, 5);
             Assert.Equal(1.5, slug.ReadCal("SRC_NOM_VERNIER_POWER", 1));
             Assert.Equal(1500, slug.ReadCal("SRC_GAIN", 1));
@@ -224,9 +224,9 @@ namespace Tests
 
             Assert.Equal(2000, slug.TimeOut_ms);
             Assert.Equal(new[] { "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_ATTEN_FLATNESS\",2,1250",
-                "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_GAIN\",2,1.25", "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_DETECTOR_POWER\",0,1000,2000",
-                "*OPC?", "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_GAIN\",0,1,2", "*OPC?",
-                "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_GAIN\",2,3,4", "*OPC?", "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_GAIN\",0,5",
+                "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_GAIN\",2,1.25", "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_DETECTOR_POWER\",0,1,2",
+                "*OPC?", "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_ATTEN_FLATNESS\",0,1000,2000", "*OPC?",
+                "SERVice:CALibrate:SOURce:CAL:WRITe:ROW \"SRC_ATTEN_FLATNESS\",2,3000,4000", "*OPC?", "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_GAIN\",0,5",
                 "SERVice:CALibrate:SOURce:CAL:WRITe \"SRC_GAIN\",1,5", "SERVice:CALibrate:SOURce:CAL? \"SRC_NOM_VERNIER_POWER\",1",
                 "SERVice:CALibrate:SOURce:CAL? \"SRC_GAIN\",1", "SERVice:CALibrate:SOURce:CAL:ROW? \"SRC_FREQUENCY_INDEX\",0,2",
                 "SERVice:CALibrate:SOURce:CAL:ARRay:SIZE? \"SRC_FREQUENCY_INDEX\"", "SERVice:CALibrate:SOURce:CAL:ROW? \"SRC_FREQUENCY_INDEX\",0,2",
