@@ -42,9 +42,9 @@ namespace Agilent.Etms.MeasurementDrivers.Interfaces
 
 	public enum PsgAnalogModulationSourceEnum { Int, Li, Ext1 }
 
-	public enum CustomIQModDataSequenceEnum { PN9, PN15 }
+	public enum CustomIQModDataSequenceEnum { PN9 }
 
-	public enum CustomIQModFilterTypeEnum { Nyquist, Rnyquist, Gaussian }
+	public enum CustomIQModFilterTypeEnum { Rnyquist }
 
-	public enum CustomIQModulationType { Bpsk, Qpsk }
+	public enum CustomIQModulationType { Qpsk }
 }
