@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
@@ -78,9 +79,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // The caller gives kHz but the command takes Hz, so 2.5 kHz is sent as "FREQuency
                 // 2500".
                 double f = value * 1000;
-                // The value is formatted with the current culture, so a locale using a decimal
-                // comma would put a comma into the command.
-                WriteDevice(@"FREQuency " + (object)f);
+                WriteDevice(@"FREQuency " + f.ToString(CultureInfo.InvariantCulture));
 
             }
         }
@@ -92,7 +91,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             set
             {
-                WriteDevice(@"VOLTage " + (object)value + " VPP");
+                WriteDevice(@"VOLTage " + value.ToString(CultureInfo.InvariantCulture) + " VPP");
             }
         }
         /// <summary>
@@ -103,7 +102,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             set
             {
-                WriteDevice(@"VOLTage " + (object)value + " VRMS");
+                WriteDevice(@"VOLTage " + value.ToString(CultureInfo.InvariantCulture) + " VRMS");
             }
         }
         /// <summary>
@@ -115,7 +114,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
 
-                WriteDevice(@"VOLTage:OFFSet " + (object)value);
+                WriteDevice(@"VOLTage:OFFSet " + value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -127,7 +126,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             set
             {
-                WriteDevice(@"VOLT " + (object)value);
+                WriteDevice(@"VOLT " + value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -136,7 +135,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
                 // Both leading APPL:DC parameters stay at DEF; only the voltage is set.
-                WriteDevice(@"APPL:DC DEF,DEF, "+(object) value);
+                WriteDevice(@"APPL:DC DEF,DEF, "+ value.ToString(CultureInfo.InvariantCulture));
             }
         }
         #endregion

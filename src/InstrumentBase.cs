@@ -296,8 +296,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
 		public virtual void QueryDevice(string command, out int readBuf)
 		{
-			// The reply is converted as a 16-bit value, so replies outside -32768..32767 throw.
-			readBuf = Convert.ToInt16(QueryDevice(command));
+			readBuf = Convert.ToInt32(QueryDevice(command));
 		} // end QueryDevice
 
 		public virtual void QueryDevice(string command, out double readBuf)

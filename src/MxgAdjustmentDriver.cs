@@ -1277,13 +1277,11 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 {
                     string msg = "Error during DUT Power On Preset.  Failed to reestablish connection to DUT.";
                     LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, msg);
-                    // When this is thrown, the restore below is skipped, so TimeOut_ms stays at
-                    // 500.
+                    TimeOut_ms = tempTimeOut;
                     throw new Exception(msg);
                 }
             }
             MiscUtils.sleep(3000); //sleep for buffer.          
-            // The caller's timeout is restored only on the success path.
             TimeOut_ms = tempTimeOut;
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "DUT Preset");
         }
@@ -1706,14 +1704,14 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             double retVal;
             try
             {
-                // The reply is parsed as hex. A reply that cannot be parsed is logged and returned
-                // as 0.
+                // The reply is parsed as hex. A reply that cannot be parsed is logged and the
+                // exception passed on.
                 retVal = uint.Parse(readString, System.Globalization.NumberStyles.HexNumber);
             }
             catch
             {
-                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Any, "Exception occurred while reading a Hermes latch.  Value returned will be 0.");
-                retVal = 0;
+                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Any, "Exception occurred while reading a Hermes latch.");
+                throw;
             }
 
             return retVal;
@@ -1779,9 +1777,9 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             catch
             {
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Any, "Exception occurred retrieving the Hermes latch address!  Latch probably is not defined.");
-                // An unknown latch name is logged and mapped to address "0". The write or read
-                // still goes ahead.
-                hexAddress = "0";
+                // An unknown latch name is logged and the exception passed on, so no write or
+                // read goes ahead.
+                throw;
             }
             return hexAddress;
         }

@@ -188,7 +188,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
                 mFrequency_MHz = value;
-                WriteDevice("SENSE" + mChannel + ":FREQ " + mFrequency_MHz + " MHZ");
+                WriteDevice("SENSE" + mChannel + ":FREQ " + mFrequency_MHz.ToString(CultureInfo.InvariantCulture) + " MHZ");
             }
         }
         #endregion

@@ -464,7 +464,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             get { throw new Exception("feature not implemented"); }
             set
             {
-                WriteDevice("SERVice:PRODuction:CALibrate:SOURce:FREQuency:OFFSet " + value);
+                WriteDevice("SERVice:PRODuction:CALibrate:SOURce:FREQuency:OFFSet " + value.ToString(CultureInfo.InvariantCulture));
                 // PSG does not implement 
                 //  from PSG SCPI doc (same doc as ESG B 0100 doc ): 
                 //          Equalization: Only applicable to ESG models (not PSG) 
@@ -505,7 +505,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
                 double doubleValue = Math.Max(Math.Min(40, value), 0);
-                WriteDevice("DM:MODulation:ATTen " + doubleValue);
+                WriteDevice("DM:MODulation:ATTen " + doubleValue.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -628,7 +628,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             get { return System.Convert.ToDouble(QueryDevice(System.Convert.ToString(mModulationPath) + ":DEV?"), CultureInfo.InvariantCulture) / 1000; }
             // The command prefix comes from the path last turned on through
             // TurnOnAnalogModulation; with the default None the text sent is "None:DEV".
-            set { WriteDevice(System.Convert.ToString(mModulationPath) + ":DEV " + value + " KHZ"); }
+            set { WriteDevice(System.Convert.ToString(mModulationPath) + ":DEV " + value.ToString(CultureInfo.InvariantCulture) + " KHZ"); }
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -636,7 +636,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public double InternalSourceRate_kHz
         {
             get { throw new NotImplementedException(); }
-            set { WriteDevice(System.Convert.ToString(mModulationPath) + ":" + System.Convert.ToString(mModulationSource) + ":FREQ " + value + " KHZ"); }
+            set { WriteDevice(System.Convert.ToString(mModulationPath) + ":" + System.Convert.ToString(mModulationSource) + ":FREQ " + value.ToString(CultureInfo.InvariantCulture) + " KHZ"); }
         }
         #endregion
 
@@ -723,7 +723,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // written.
                 if (doubleValue <= 1.0 & doubleValue >= 0.0)
                 {
-                    WriteDevice(string.Format("RAD:CUST:ALPH {0}", value));
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "RAD:CUST:ALPH {0}", value));
                 }
                 else
                 {
@@ -865,7 +865,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             WriteDevice(string.Format("RAD:CUST:FILT {0}", filterType.ToString()));
             WriteDevice(string.Format("RAD:CUST:DATA {0}", dataSequence.ToString()));
             WriteDevice(string.Format("RAD:CUST:MOD {0}", modType.ToString()));
-            WriteDevice(string.Format("RAD:CUST:SRATE {0} SPS", symRate_Hz));
+            WriteDevice(string.Format(CultureInfo.InvariantCulture, "RAD:CUST:SRATE {0} SPS", symRate_Hz));
             // All settings are sent before the state is turned on, and the call waits for the
             // instrument to finish.
             WriteDevice(string.Format("RAD:CUST:STAT ON"));
@@ -2025,11 +2025,12 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 {
                     string errMsg = "Error during DUT Power On Preset.  Failed to reestablish connection to DUT.";
                     LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Summary, errMsg);
+                    TimeOut_ms = timeout;
                     throw new Exception(errMsg);
                 }
             }
             // The extra 3 s lets the instrument settle after it first answers, then the caller's
-            // timeout is put back; if the poll times out and throws, the 500 ms timeout remains.
+            // timeout is put back, as it is when the poll times out and throws.
             MiscUtils.sleep(3000);
             TimeOut_ms = timeout;
 

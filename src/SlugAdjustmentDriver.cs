@@ -96,7 +96,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                WriteDevice("SERVice:PRODuction:CALibrate:SOURce:FREQuency:OFFSet " + value);   //Online
+                WriteDevice("SERVice:PRODuction:CALibrate:SOURce:FREQuency:OFFSet " + value.ToString(CultureInfo.InvariantCulture));   //Online
             }
         }
 
@@ -122,7 +122,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
                 double convert = value * 1E6;
-                WriteDevice(string.Format("SERVice:CALibrate:SOURce:FREQuency {0}", convert));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:FREQuency {0}", convert));
                 mFrequency_MHz = value;
             }
         }
@@ -139,7 +139,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                WriteDevice(string.Format("SERVice:CALibrate:SOURce:SFREQuency {0}", value));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:SFREQuency {0}", value));
                 mSynthFrequency_MHz = value;
             }
         }
@@ -152,7 +152,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                WriteDevice(string.Format("SERVice:CALibrate:SOURce:AMPLitude {0}", value));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:AMPLitude {0}", value));
                 mAmplitude_dBm = value;
             }
         }
@@ -183,20 +183,20 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public void WriteLatch(string latchName, double value)
         {
             if (latchName == "SRCC ARB_I_DATA")
-                WriteDevice("SERVice:CAL:SOURce:ARB:IDATa " + value);
+                WriteDevice("SERVice:CAL:SOURce:ARB:IDATa " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC ARB_Q_DATA")
-                WriteDevice("SERVice:CAL:SOURce:ARB:QDATa " + value);
+                WriteDevice("SERVice:CAL:SOURce:ARB:QDATa " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC OFFSET_DAC_I")
-                WriteDevice("SERVice:CAL:SOURce:IOFFset " + value);
+                WriteDevice("SERVice:CAL:SOURce:IOFFset " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC OFFSET_DAC_Q")
-                WriteDevice("SERVice:CAL:SOURce:QOFFset " + value);
+                WriteDevice("SERVice:CAL:SOURce:QOFFset " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC FELDSPAR_GAIN_RATIO")
             {
                 // Both offset DACs are read before the imbalance write and rewritten after it, so
                 // their values are the same afterwards as before.
                 double iValue = ReadLatch("SRCC OFFSET_DAC_I");
                 double qValue = ReadLatch("SRCC OFFSET_DAC_Q");
-                WriteDevice("SERVice:CAL:SOURce:IMBalance " + value);
+                WriteDevice("SERVice:CAL:SOURce:IMBalance " + value.ToString(CultureInfo.InvariantCulture));
                 if (mIQVirtualGain != "")
                 {
                 }
@@ -204,23 +204,23 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 WriteLatch("SRCC OFFSET_DAC_Q", qValue);
                 // The instrument is never queried for this value; ReadLatch returns this cached
                 // string.
-                mIQGainImbalance = Convert.ToString(value);
+                mIQGainImbalance = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             else if (latchName == "SRCC IQ_I_GAIN_DAC")
-                WriteDevice("SERVice:CAL:SOURce:DAC:IGAin " + value);
+                WriteDevice("SERVice:CAL:SOURce:DAC:IGAin " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC IQ_Q_GAIN_DAC")
-                WriteDevice("SERVice:CAL:SOURce:DAC:QGAin " + value);
+                WriteDevice("SERVice:CAL:SOURce:DAC:QGAin " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC VIRTUAL_GAIN")
             {
                 // Cached so ReadLatch can return it; before the first write it is null, and
                 // ReadLatch then returns 0 because converting a null string gives 0.
-                WriteDevice("SERVice:CAL:SOURce:VGAin " + value);
-                mIQVirtualGain = Convert.ToString(value);
+                WriteDevice("SERVice:CAL:SOURce:VGAin " + value.ToString(CultureInfo.InvariantCulture));
+                mIQVirtualGain = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             else if (latchName == "SRCC FELDSPAR_I_GAIN")
-                WriteDevice("SERVice:CAL:SOURce:FELDspar:IGAin " + value);
+                WriteDevice("SERVice:CAL:SOURce:FELDspar:IGAin " + value.ToString(CultureInfo.InvariantCulture));
             else if (latchName == "SRCC FELDSPAR_Q_GAIN")
-                WriteDevice("SERVice:CAL:SOURce:FELDspar:QGAin " + value);
+                WriteDevice("SERVice:CAL:SOURce:FELDspar:QGAin " + value.ToString(CultureInfo.InvariantCulture));
             else
             {
                 WriteDevice(string.Format("SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"{0}\",{1}", latchName, (int) value));
@@ -310,14 +310,12 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             {
                 MiscUtils.sleep((int)delayMs);
             }
-            read_val = QueryDevice(string.Format("SERVice:CALibrate:SOURce:ABUS? \"{0}\",{1},{2},1",
+            read_val = QueryDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:ABUS? \"{0}\",{1},{2},1",
                                     abusName, numSamples, period));
             mAbusNode = abusName;
             try
             {
-                // This parse uses the current culture, unlike the invariant parses used elsewhere
-                // in this class.
-                retVal = double.Parse(read_val);
+                retVal = double.Parse(read_val, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -351,7 +349,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             {
                 try
                 {
-                    WriteDevice(string.Format("SERVice:CALibrate:SOURce:CAL:WRITe \"{0}\",{1},{2}", calArrayName, index, value));
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:CAL:WRITe \"{0}\",{1},{2}", calArrayName, index, value));
                 }
                 catch (System.Exception e)
                 {
@@ -380,7 +378,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             foreach (double value in calArrayRow)
             {
 
-                valueStr += "," + (value * multiplier);
+                valueStr += "," + (value * multiplier).ToString(CultureInfo.InvariantCulture);
             }
             int maxTries = 10;
             for (int writeTries = 0; writeTries < maxTries; )
@@ -448,7 +446,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             string read_val = QueryDevice(string.Format("SERVice:CALibrate:SOURce:CAL? \"{0}\",{1}", calArrayName, 
                                                             index.ToString()));
-            double retVal = double.Parse(read_val);
+            double retVal = double.Parse(read_val, CultureInfo.InvariantCulture);
             if (calArrayName == "SRC_ATTEN_FLATNESS")
             {
                 retVal = retVal / 1000;
@@ -465,8 +463,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         }
 
         /// <summary>
-        /// The timeout is raised to 50 s for the row query and then restored; if the query throws,
-        /// the raised timeout is left in place.
+        /// The timeout is raised to 50 s for the row query and then restored, also when the query
+        /// throws.
         /// </summary>
         public List<double> GetCalRow(string calArrayName, int start, int length)
         {
@@ -478,8 +476,14 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             {
                 m_buffer.Add(0.0);
             }
-            QueryDevice(string.Format("SERVice:CALibrate:SOURce:CAL:ROW? \"{0}\",{1},{2}", calArrayName, start, length), ref m_buffer);
-            TimeOut_ms = myTimeout;
+            try
+            {
+                QueryDevice(string.Format("SERVice:CALibrate:SOURce:CAL:ROW? \"{0}\",{1},{2}", calArrayName, start, length), ref m_buffer);
+            }
+            finally
+            {
+                TimeOut_ms = myTimeout;
+            }
             for (listCount = 0; listCount < length; listCount++)
             {
                 double retVal = m_buffer[listCount];
@@ -583,8 +587,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                // The bool is formatted as "True" or "False" rather than 1 or 0.
-                WriteDevice(string.Format("SERVice:CALibrate:SOURce:AHOLd:STATe {0}", value));
+                WriteDevice(string.Format("SERVice:CALibrate:SOURce:AHOLd:STATe {0}", (value ? 1 : 0)));
                 mAttenHoldState = value;
             }
         }
@@ -601,7 +604,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             set
             {
                 WriteDevice (":SOURce:RADio:ARB:STATe " + (value ? "on" : "off"));
-                mAlcOpen = value;
+                mDigModState = value;
             } 
         }
         

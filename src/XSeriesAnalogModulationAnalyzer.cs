@@ -150,50 +150,51 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public void CleanupRecieverSettings()
         {
             WriteDevice("inst:sel SA");
-            // ADEMOD is left before the reset. mModulationType is not cleared, so the next Setup
-            // call still sees the old mode.
+            // ADEMOD is left before the reset. mModulationType is cleared, so the next Setup call
+            // initializes its mode again.
             WriteDevice("*rst");
+            mModulationType = "";
         }
 
         public double MeasureAMDepth()
         {
             string response = QueryDevice("MEAS:" + mModulationType + "?");
-            return Convert.ToDouble(response.Split(',')[9]);
+            return Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture);
         }
 
         public void MeasureAMDemod(out double depth, out double distortion, out double sinad_dB, ref double rate_Hz)
         {
             string response = QueryDevice("READ:" + mModulationType + "?");
-            depth = Convert.ToDouble(response.Split(',')[9]);
-            distortion = Convert.ToDouble(response.Split(',')[5]);
-            sinad_dB = Convert.ToDouble(response.Split(',')[4]);
+            depth = Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture);
+            distortion = Convert.ToDouble(response.Split(',')[5], CultureInfo.InvariantCulture);
+            sinad_dB = Convert.ToDouble(response.Split(',')[4], CultureInfo.InvariantCulture);
         }
         public double MeasureFMDeviation_kHz()
         {
             string response = QueryDevice("READ:" + mModulationType + "?");
             // The device reports deviation in Hz, which is converted here to kHz.
-            return Convert.ToDouble(response.Split(',')[9]) / 1000.0;
+            return Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture) / 1000.0;
         }
 
         public void MeasureFMDemod(out double deviation_kHz, out double distortion, out double sinad_dB, ref double rate_Hz)
         {
             string response = QueryDevice("READ:" + mModulationType + "?");
-            deviation_kHz = Convert.ToDouble(response.Split(',')[9]) / 1000.0;
-            distortion = Convert.ToDouble(response.Split(',')[5]);
-            sinad_dB = Convert.ToDouble(response.Split(',')[4]);
+            deviation_kHz = Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture) / 1000.0;
+            distortion = Convert.ToDouble(response.Split(',')[5], CultureInfo.InvariantCulture);
+            sinad_dB = Convert.ToDouble(response.Split(',')[4], CultureInfo.InvariantCulture);
         }
         public double MeasurePMDeviation_rad()
         {
             string response = QueryDevice("READ:" + mModulationType + "?");
-            return Convert.ToDouble(response.Split(',')[9]);
+            return Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture);
         }
 
         public void MeasurePMDemod(out double deviation_rad, out double distortion, out double sinad_dB, ref double rate_Hz)
         {
             string response = QueryDevice("READ:" + mModulationType + "?");
-            deviation_rad = Convert.ToDouble(response.Split(',')[9]);
-            distortion = Convert.ToDouble(response.Split(',')[5]);
-            sinad_dB = Convert.ToDouble(response.Split(',')[4]);
+            deviation_rad = Convert.ToDouble(response.Split(',')[9], CultureInfo.InvariantCulture);
+            distortion = Convert.ToDouble(response.Split(',')[5], CultureInfo.InvariantCulture);
+            sinad_dB = Convert.ToDouble(response.Split(',')[4], CultureInfo.InvariantCulture);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 mModFilterRnyq = value;
                     // Unlike the other ACPR settings, the filter alpha is sent to the instrument
                     // at once as well as being stored for the STD bandwidth math.
-                    WriteDevice("ACP:CARR1:LIST:FILT:ALPH " + mModFilterRnyq);
+                    WriteDevice("ACP:CARR1:LIST:FILT:ALPH " + mModFilterRnyq.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -127,7 +127,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                     WriteDevice(":READ:ACP?");
                     // The third comma-separated field of the ACP result is returned; a reply with
                     // fewer than three fields throws.
-                    retVal = Convert.ToDouble(ReadDevice().Split(',')[2]);
+                    retVal = Convert.ToDouble(ReadDevice().Split(',')[2], CultureInfo.InvariantCulture);
                     break;
 
                 case DigitalModulationWaveFormType.STD:
@@ -136,19 +136,19 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                     // Carrier spacing is symbol rate times (1 + alpha), in Hz. With 1 MHz and
                     // alpha 0.5 the carrier width and offset are 1.5E6, and both integration
                     // bandwidths are 0.5E6.
-                    WriteDevice("ACP:CARR1:LIST:WIDT " + mModSymbolRateMHz * (1 + mModFilterRnyq) * 1E6);
-                    WriteDevice("ACP:CARR1:LIST:BAND " + mModSymbolRateMHz / 2 * 1E6);
-                    WriteDevice("ACP:OFFS1:LIST " + mModSymbolRateMHz * (1 + mModFilterRnyq) * 1E6);
-                    WriteDevice("ACP:OFFS1:LIST:BAND " + mModSymbolRateMHz / 2 * 1E6);
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:CARR1:LIST:WIDT {0}", mModSymbolRateMHz * (1 + mModFilterRnyq) * 1E6));
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:CARR1:LIST:BAND {0}", mModSymbolRateMHz / 2 * 1E6));
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:OFFS1:LIST {0}", mModSymbolRateMHz * (1 + mModFilterRnyq) * 1E6));
+                    WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:OFFS1:LIST:BAND {0}", mModSymbolRateMHz / 2 * 1E6));
                     if (!double.IsNaN(mSpanAcprMHz))
-                        WriteDevice(string.Format("ACP:FREQ:SPAN {0} MHz", mSpanAcprMHz));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:FREQ:SPAN {0} MHz", mSpanAcprMHz));
                     if (!double.IsNaN(mResBwAcprMHz))
-                        WriteDevice(string.Format("ACP:BAND:RES {0} MHZ", mResBwAcprMHz));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "ACP:BAND:RES {0} MHZ", mResBwAcprMHz));
                     else
                         WriteDevice("ACP:BAND:RES:AUTO ON");
 
                     if (!double.IsNaN(mRefLevelAcprDbm))
-                        WriteDevice(string.Format("DISP:ACP:VIEW:WIND:TRACE:Y:RLEV {0} dBm", mRefLevelAcprDbm));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "DISP:ACP:VIEW:WIND:TRACE:Y:RLEV {0} dBm", mRefLevelAcprDbm));
                     // Averaging count is always sent, falling back to the default of 10 when never
                     // set.
                     WriteDevice(string.Format("ACPR:AVER:COUN {0}", mTraceAverageCountAcpr));
@@ -157,7 +157,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                     WriteDevice("power:range:auto on");
 
                     WriteDevice(":READ:ACP?");
-                    retVal = Convert.ToDouble(ReadDevice().Split(',')[2]);
+                    retVal = Convert.ToDouble(ReadDevice().Split(',')[2], CultureInfo.InvariantCulture);
                     break;
             }
             return retVal;

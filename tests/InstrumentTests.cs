@@ -134,7 +134,7 @@ namespace Tests
         public void J4_RawIO_ConversionErrors()
         {
             SimulatedInstrument io = new SimulatedInstrument();
-            io.Answer("INT?", "40000");
+            io.Answer("INT?", "3000000000");
             io.Answer("LIST?", "1,2,3");
             InstrumentBase instrument = new InstrumentBase(io);
 
@@ -218,6 +218,10 @@ namespace Tests
 
             Assert.Equal(new[] { "*RST", "*OPC?", "*IDN?", "OUTPUT ON", "FUNCtion DC", "FUNCtion SIN", "FREQuency 2500",
                 "VOLTage 1.5 VPP", "VOLTage 0.5 VRMS", "VOLTage:OFFSet 0.1", "VOLT 2", "APPL:DC DEF,DEF, 3" }, io.Sent);
+            io.Sent.Clear();
+
+            Sim.WithDecimalComma(() => { generator.WaveformFrequency_kHz = 0.0025; generator.WaveformAmplitude_Vpp = 1.5; });
+            Assert.Equal(new[] { "FREQuency 2.5", "VOLTage 1.5 VPP" }, io.Sent);
         }
 
         [Theory]
@@ -249,9 +253,10 @@ namespace Tests
             meter.NumAverages = 8;
             meter.SensorRange = "Low";
             meter.Frequency_MHz = 50;
+            Sim.WithDecimalComma(() => meter.Frequency_MHz = 50.5);
 
             Assert.Equal(new[] { "init2:cont on", "*IDN?", "display:window2:numeric2:resolution 3", "sense2:speed 40",
-                "sense2:aver:count 8", "sense2:pow:ac:range 0", "SENSE2:FREQ 50 MHZ" }, io.Sent);
+                "sense2:aver:count 8", "sense2:pow:ac:range 0", "SENSE2:FREQ 50 MHZ", "SENSE2:FREQ 50.5 MHZ" }, io.Sent);
             Assert.Equal(3, meter.Resolution);
             Assert.Equal("Low", meter.SensorRange);
         }
@@ -336,8 +341,8 @@ namespace Tests
             analyzer.InitializeReceiver();
             analyzer.SetCenterFrequency(1000.5);
             analyzer.SetupAmplitudeRange(10);
-            analyzer.ModFilterRnyq = 0.5;
-            Assert.Equal(-45.5, analyzer.MeasureAcpr(DigitalModulationWaveFormType.STD));
+            Sim.WithDecimalComma(() => analyzer.ModFilterRnyq = 0.5);
+            Sim.WithDecimalComma(() => Assert.Equal(-45.5, analyzer.MeasureAcpr(DigitalModulationWaveFormType.STD)));
             analyzer.CleanupRecieverSettings();
 
             Assert.Equal(new[] { "*RST", "init:cont off", "FREQ:CENT 1000.5 MHz", "pow:att 17", "ACP:CARR1:LIST:FILT:ALPH 0.5",
@@ -358,7 +363,7 @@ namespace Tests
             analyzer.RefLevelAcprDbm = -10;
             analyzer.TraceAverageCountAcpr = 20;
 
-            Assert.Equal(-50, analyzer.MeasureAcpr(DigitalModulationWaveFormType.STD));
+            Sim.WithDecimalComma(() => Assert.Equal(-50, analyzer.MeasureAcpr(DigitalModulationWaveFormType.STD)));
 
             Assert.Equal(new[] { "inst:sel SA", ":CONFigure:ACP", "ACP:CARR1:LIST:WIDT 3000000", "ACP:CARR1:LIST:BAND 1000000",
                 "ACP:OFFS1:LIST 3000000", "ACP:OFFS1:LIST:BAND 1000000", "ACP:FREQ:SPAN 5 MHz", "ACP:BAND:RES 0.03 MHZ",
@@ -390,14 +395,14 @@ namespace Tests
             io.Answer("READ:AM?", "0,0,0,0,36,2.25,0,0,0,31");
             io.Answer("READ:PM?", "0,0,0,0,38,0.5,0,0,0,1.5");
             XSeriesAnalogModulationAnalyzer analyzer = new XSeriesAnalogModulationAnalyzer(io);
-            double value, distortion, sinad, rate = 0;
+            double value = 0, distortion = 0, sinad = 0, rate = 0;
 
             analyzer.InitializeReceiver("FM");
             analyzer.SetCenterFrequency(100);
             analyzer.SetupAmplitudeRange(10);
             analyzer.SetupFMDemod(1, 5);
             Assert.Equal(5, analyzer.MeasureFMDeviation_kHz());
-            analyzer.MeasureFMDemod(out value, out distortion, out sinad, ref rate);
+            Sim.WithDecimalComma(() => analyzer.MeasureFMDemod(out value, out distortion, out sinad, ref rate));
             Assert.Equal(new[] { 5, 1.25, 40.5 }, new[] { value, distortion, sinad });
             Assert.Equal(new[] { "*RST", "inst:sel ADEMOD", "conf:FM", "init:cont off", "FREQ:CENT 100 MHz", "pow:att 17",
                 "disp:FM:wind1:trac:y:rlev 20", "FM:BAND:CHAN 30 kHz", "FM:FREQ:SPAN 36 kHz", "FM:BAND:RES 0.06 kHz",
@@ -444,8 +449,11 @@ namespace Tests
             Assert.DoesNotContain("*RST", io.Sent);
             analyzer.SetupFMDemod(1, 5);
             analyzer.SetupFMDemod(1, 5);
-
             Assert.Single(io.Sent, "*RST");
+            analyzer.CleanupRecieverSettings();
+            analyzer.SetupFMDemod(1, 5);
+
+            Assert.Equal(2, io.Sent.FindAll(command => command == "*RST").Count);
         }
     }
 }

@@ -496,7 +496,7 @@ namespace Tests
             mxg.WriteHermesLatch("FX: FX_SLOTID", 1);
             mxg.WriteHermesLatch("SX: FELD_GATEA", 2);
             Assert.Equal(31, mxg.ReadHermesLatch("FX: FX_SAP"));
-            Assert.Equal(0, mxg.ReadHermesLatch("SX: FELD_GATEA"));
+            Assert.Throws<FormatException>(() => mxg.ReadHermesLatch("SX: FELD_GATEA"));
             mxg.programHermesFpga(1, "image.bit");
             mxg.programHermesFpga(2, Encoding.ASCII.GetBytes("IMG"));
 
@@ -508,15 +508,15 @@ namespace Tests
         }
 
         [Fact]
-        public void J27_ExtendedLatches_UnknownLatchGoesToAddressZeroAndBadFpgaPositionThrows()
+        public void J27_ExtendedLatches_UnknownLatchAndBadFpgaPositionThrow()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
 
-            mxg.WriteHermesLatch("FX: FX_U1_TEST_REG", 3);
+            Assert.Throws<KeyNotFoundException>(() => mxg.WriteHermesLatch("FX: FX_U1_TEST_REG", 3));
             Assert.Throws<ArgumentOutOfRangeException>(() => mxg.programHermesFpga(3, "image.bit"));
 
-            Assert.Equal(new[] { ":diag:ext:comp:type UONE", "diag:ext:latch \"0\", \"00000003\"" }, io.Sent);
+            Assert.Equal(new[] { ":diag:ext:comp:type UONE" }, io.Sent);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Stubs;
 
@@ -31,6 +33,19 @@ namespace Tests
                 else if (command.StartsWith("diag:latch:val ")) writes.Add(selected + "=" + command.Substring(15));
             }
             return writes;
+        }
+
+        /// <summary>
+        /// Runs the action under a culture that writes and reads a decimal comma, then restores the culture.
+        /// </summary>
+        public static void WithDecimalComma(Action action)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try { action(); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         public static List<string> Without(this List<string> sent, params string[] commands)

@@ -57,7 +57,7 @@ namespace Tests
                 "SERVice:CALibrate:SOURce:SFREQuency 3000", "SERVice:CALibrate:SOURce:AMPLitude -10",
                 "SERVice:CALibrate:SOURce:HWRevision?", "SERVice:PRODuction:CALibrate:SOURce:FREQuency:OFFSet 5",
                 "SERVice:CALibrate:SOURce:RF:STATe 1", "SERVice:CALibrate:SOURce:ALC:STATe off", "SERVice:CALibrate:SOURce:ALC:STATe?",
-                "SERVice:CALibrate:SOURce:AHOLd:STATe True", ":SOURce:RADio:ARB:STATe on", ":SOURce:RADio:ARB:STATe?",
+                "SERVice:CALibrate:SOURce:AHOLd:STATe 1", ":SOURce:RADio:ARB:STATe on", ":SOURce:RADio:ARB:STATe?",
                 "ROSC:SOUR INT", "ROSC:SOUR?", "*OPT?" }, io.Sent);
         }
 
