@@ -10,7 +10,7 @@ namespace Tests
     public class InstrumentBaseTests
     {
         [Fact]
-        public void J1_Identify_ReadsModelSerialAndFirmwareFromOneCachedIdn()
+        public void Identify_ReadsModelSerialAndFirmwareFromOneCachedIdn()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("*IDN?", "Maker, N5182B, MY1234, B.01.02");
@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_Identify_MissingFieldsGiveZero()
+        public void Identify_MissingFieldsGiveZero()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("*IDN?", "Maker,N5182B");
@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_ResetAndWait_SendsResetAndWaitsForOperationComplete()
+        public void ResetAndWait_SendsResetAndWaitsForOperationComplete()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             InstrumentBase instrument = new InstrumentBase(io);
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_ResetAndWait_SilentInstrumentGivesFalseAndRestoresTimeout()
+        public void ResetAndWait_SilentInstrumentGivesFalseAndRestoresTimeout()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer("*OPC?");
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_ErrorQueue_ReadsErrorsAndClearsUntilZero()
+        public void ErrorQueue_ReadsErrorsAndClearsUntilZero()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer(":SYST:ERR?", "-113,\"Undefined header\"", "-222,\"Data out of range\"", "0,\"No error\"");
@@ -85,7 +85,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_ErrorQueue_UnparsableReplyCountsAsNoError()
+        public void ErrorQueue_UnparsableReplyCountsAsNoError()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer(":SYST:ERR?", "garbled");
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_RawIO_WritesReadsAndConvertsQueries()
+        public void RawIO_WritesReadsAndConvertsQueries()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("TEXT?", "hello");
@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_RawIO_ConversionErrors()
+        public void RawIO_ConversionErrors()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("INT?", "3000000000");
@@ -149,7 +149,7 @@ namespace Tests
     public class SourceDutBaseTests
     {
         [Fact]
-        public void J5_Options_ListIsReadOnceAndCached()
+        public void Options_ListIsReadOnceAndCached()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D", "1E1, UNT,520");
             SourceDutBase source = new SourceDutBase(io);
@@ -164,7 +164,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_PowerOnPreset_PresetsAndWaitsForTheInstrument()
+        public void PowerOnPreset_PresetsAndWaitsForTheInstrument()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             SourceDutBase source = new SourceDutBase(io);
@@ -177,7 +177,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_SettingsHeldInMemory_SendNothing()
+        public void SettingsHeldInMemory_SendNothing()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             SourceDutBase source = new SourceDutBase(io);
@@ -201,7 +201,7 @@ namespace Tests
     public class FunctionGeneratorTests
     {
         [Fact]
-        public void J38_FunctionGenerator_SetsWaveformAndLevels()
+        public void FunctionGenerator_SetsWaveformAndLevels()
         {
             SimulatedInstrument io = Sim.Instrument("33250A");
             FG33XXXModInputStimulus generator = new FG33XXXModInputStimulus(io);
@@ -229,7 +229,7 @@ namespace Tests
         [InlineData("33220A", true)]
         [InlineData("33210A", true)]
         [InlineData("33120A", false)]
-        public void J38_FunctionGenerator_ResetTurnsOutputOnOnlyForThreeModels(string model, bool outputOn)
+        public void FunctionGenerator_ResetTurnsOutputOnOnlyForThreeModels(string model, bool outputOn)
         {
             SimulatedInstrument io = Sim.Instrument(model);
             new FG33XXXModInputStimulus(io).Reset();
@@ -241,7 +241,7 @@ namespace Tests
     public class PowerMeterTests
     {
         [Fact]
-        public void J39_PowerMeterSetup_SendsEachSettingForTheChannel()
+        public void PowerMeterSetup_SendsEachSettingForTheChannel()
         {
             SimulatedInstrument io = Sim.Instrument("N1914A");
             PowerMeterDriver meter = new PowerMeterDriver(io);
@@ -262,7 +262,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J39_PowerMeterSetup_ResolutionCapAndModelForm()
+        public void PowerMeterSetup_ResolutionCapAndModelForm()
         {
             SimulatedInstrument io = Sim.Instrument("E4418B");
             PowerMeterDriver meter = new PowerMeterDriver(io);
@@ -274,7 +274,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J39_PowerMeterSetup_AutoAveragingAndUnknownNames()
+        public void PowerMeterSetup_AutoAveragingAndUnknownNames()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             PowerMeterDriver meter = new PowerMeterDriver(io);
@@ -288,7 +288,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J40_PowerMeterCal_CalibratesAndZeroes()
+        public void PowerMeterCal_CalibratesAndZeroes()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             PowerMeterDriver meter = new PowerMeterDriver(io);
@@ -300,7 +300,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J41_PowerMeterReadings_ReadFetchAndMeasure()
+        public void PowerMeterReadings_ReadFetchAndMeasure()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("meas1?", "-3.5");
@@ -320,7 +320,7 @@ namespace Tests
         [InlineData("E9301A", true)]
         [InlineData("h9300", false)]
         [InlineData("N8485A CFT", false)]
-        public void J41_PowerMeterReadings_DualRangeBySensorType(string sensor, bool dualRange)
+        public void PowerMeterReadings_DualRangeBySensorType(string sensor, bool dualRange)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERV:SENS1:TYPE?", sensor);
@@ -332,7 +332,7 @@ namespace Tests
     public class DigitalModulationAnalyzerTests
     {
         [Fact]
-        public void J42_DigitalAnalyzer_SetsUpAndMeasuresAcpr()
+        public void DigitalAnalyzer_SetsUpAndMeasuresAcpr()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer(":READ:ACP?", "0,1,-45.5,-46");
@@ -352,7 +352,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J42_DigitalAnalyzer_StdSetupWithSpanBandwidthAndReferenceLevel()
+        public void DigitalAnalyzer_StdSetupWithSpanBandwidthAndReferenceLevel()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer(":READ:ACP?", "0,1,-50");
@@ -371,7 +371,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J42_DigitalAnalyzer_DefaultSetupAutoRangesOnce()
+        public void DigitalAnalyzer_DefaultSetupAutoRangesOnce()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer(":READ:ACP?", "0,1,-60");
@@ -387,7 +387,7 @@ namespace Tests
     public class AnalogModulationAnalyzerTests
     {
         [Fact]
-        public void J43_AnalogAnalyzer_SetsUpAndMeasuresEachDemodulation()
+        public void AnalogAnalyzer_SetsUpAndMeasuresEachDemodulation()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("READ:FM?", "0,0,0,0,40.5,1.25,0,0,0,5000");
@@ -428,7 +428,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J43_AnalogAnalyzer_BadTypeIsRefusedAfterResetAndModeSelect()
+        public void AnalogAnalyzer_BadTypeIsRefusedAfterResetAndModeSelect()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             XSeriesAnalogModulationAnalyzer analyzer = new XSeriesAnalogModulationAnalyzer(io);
@@ -440,7 +440,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J43_AnalogAnalyzer_SetupReinitializesOnlyOnAModeChange()
+        public void AnalogAnalyzer_SetupReinitializesOnlyOnAModeChange()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             XSeriesAnalogModulationAnalyzer analyzer = new XSeriesAnalogModulationAnalyzer(io);

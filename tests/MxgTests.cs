@@ -27,7 +27,7 @@ namespace Tests
             "SERV:PROD:CAL:SIZE? 'RF: A'", "SERV:PROD:CAL:LIST?", "SERV:PROD:CAL:SIZE? 'RF: B'" };
 
         [Fact]
-        public void J6_PowerOnPreset_MxgPresetsAndForgetsTheAbusNode()
+        public void PowerOnPreset_MxgPresetsAndForgetsTheAbusNode()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             io.Answer("diag:bloc:abus:aver?", "1");
@@ -46,7 +46,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_Output_SetsAndReadsTheSource()
+        public void Output_SetsAndReadsTheSource()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer("source:pow?", "-10");
@@ -107,7 +107,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_Output_DigitalModulationOnlyOnDigitalModels()
+        public void Output_DigitalModulationOnlyOnDigitalModels()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -119,7 +119,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_Model_TellsModelFamilyLoopAndOptions()
+        public void Model_TellsModelFamilyLoopAndOptions()
         {
             SimulatedInstrument io = Sim.Instrument("N5183B", "UNT,1EA");
             io.Answer("serv:prod:card:data? \"RF\"", "\"2,N5181-60001,US1,V1,A\"");
@@ -139,7 +139,7 @@ namespace Tests
         [InlineData("2", true)]
         [InlineData("3", true)]
         [InlineData("1", false)]
-        public void J19_Model_SingleLoopByModuleType(string moduleType, bool singleLoop)
+        public void Model_SingleLoopByModuleType(string moduleType, bool singleLoop)
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             io.Answer("serv:prod:card:data? \"RF\"", "\"" + moduleType + ",N5181-60001,US1,V1,A\"");
@@ -150,7 +150,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_ArbAndBaseband_SetAndQuery()
+        public void ArbAndBaseband_SetAndQuery()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer(":RAD:ARB:RSCALING?", "80");
@@ -193,7 +193,7 @@ namespace Tests
         [InlineData("10", MxgRfSrcArbState.OFF)]
         [InlineData("1", MxgRfSrcArbState.ON)]
         [InlineData("?", MxgRfSrcArbState.NOTVALID)]
-        public void J20_ArbAndBaseband_DualArbStateReadsZeroBeforeOne(string reply, MxgRfSrcArbState state)
+        public void ArbAndBaseband_DualArbStateReadsZeroBeforeOne(string reply, MxgRfSrcArbState state)
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer(":RAD:ARB:STAT?", reply);
@@ -202,7 +202,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_LatchesAndAbus_SelectOnlyOnANewName()
+        public void LatchesAndAbus_SelectOnlyOnANewName()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             io.Answer("diag:latch:val?", "12");
@@ -248,7 +248,7 @@ namespace Tests
         [InlineData("N5181B", "9", true, "diag:bloc:abus \"RF: ALC_LOOP_INT\"")]
         [InlineData("N5181B", "-8.9", false, "diag:bloc:abus \"RF: ALC_LOOP_INT\"")]
         [InlineData("N5183B", "-9.5", true, "diag:bloc:abus \"MW: INT_OUT\"")]
-        public void J21_LatchesAndAbus_UnleveledFromTheLoopIntegrator(string model, string reading, bool unleveled, string select)
+        public void LatchesAndAbus_UnleveledFromTheLoopIntegrator(string model, string reading, bool unleveled, string select)
         {
             SimulatedInstrument io = Sim.Instrument(model);
             io.Answer("diag:bloc:abus:aver?", reading);
@@ -259,7 +259,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_CalArrays_WriteReadStoreAndSize()
+        public void CalArrays_WriteReadStoreAndSize()
         {
             SimulatedInstrument io = CalInstrument();
             io.Answer(":SERV:PRODUCTION:CAL? 'RF: A',2", "4.5");
@@ -299,7 +299,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_CalArrays_UnknownArrayOrIndexIsRefusedBeforeAnythingIsSent()
+        public void CalArrays_UnknownArrayOrIndexIsRefusedBeforeAnythingIsSent()
         {
             SimulatedInstrument io = CalInstrument();
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -324,7 +324,7 @@ namespace Tests
         [Theory]
         [InlineData("N5181B", "RF: RF CHAIN INDEX")]
         [InlineData("N5183B", "MW: RF CHAIN INDEX")]
-        public void J22_CalArrays_TwoDimArrayRowsFollowTheChainIndexSize(string model, string chainIndex)
+        public void CalArrays_TwoDimArrayRowsFollowTheChainIndexSize(string model, string chainIndex)
         {
             SimulatedInstrument io = CalInstrument(model);
             io.Answer("SERV:PROD:CAL:SIZE? \"" + chainIndex + "\"", "2");
@@ -342,7 +342,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_Power_VerniersSearchAndSpeedUp()
+        public void Power_VerniersSearchAndSpeedUp()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             io.Answer("DIAGnostic:BLOCk:ATTenuation:TRIP?", "10");
@@ -374,7 +374,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_Power_SmallerStepOnModelsContaining67()
+        public void Power_SmallerStepOnModelsContaining67()
         {
             SimulatedInstrument io = Sim.Instrument("N5167A");
             io.Answer("DIAGnostic:BLOCk:ATTenuation:TRIP?", "10");
@@ -385,7 +385,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_Power_MicrowaveSpeedUpAndAttenuatorTable()
+        public void Power_MicrowaveSpeedUpAndAttenuatorTable()
         {
             SimulatedInstrument io = Sim.Instrument("N5183B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -399,7 +399,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_Power_RfAttenuatorNegativeAndInvalidSteps()
+        public void Power_RfAttenuatorNegativeAndInvalidSteps()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -413,7 +413,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_Reset_ForgetsTheAbusNode()
+        public void Reset_ForgetsTheAbusNode()
         {
             SimulatedInstrument io = Sim.Instrument("N5181B");
             io.Answer("diag:bloc:abus:aver?", "1");
@@ -428,7 +428,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J25_ModuleHeaders_ReadFieldsOfTheCard()
+        public void ModuleHeaders_ReadFieldsOfTheCard()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer("serv:prod:card:data? \"BB\"", "\"5,N5182-60002,MY123,V2.1,A.01\"");
@@ -443,7 +443,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J25_ModuleHeaders_UnknownBoardAndSilentCardThrow()
+        public void ModuleHeaders_UnknownBoardAndSilentCardThrow()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -456,7 +456,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J26_BinaryBlocks_WriteWithHeaderAndReadBack()
+        public void BinaryBlocks_WriteWithHeaderAndReadBack()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer(":MEM:DATA? \"f\"", "#15HELLO");
@@ -472,7 +472,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J26_BinaryBlocks_BadHeaderIsRefused()
+        public void BinaryBlocks_BadHeaderIsRefused()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer(":MEM:DATA?", "X15HELLO");
@@ -485,7 +485,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J27_ExtendedLatches_ComponentByNameAndAddressFromTable()
+        public void ExtendedLatches_ComponentByNameAndAddressFromTable()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer("diag:ext:latch? \"140\"", "1F");
@@ -508,7 +508,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J27_ExtendedLatches_UnknownLatchAndBadFpgaPositionThrow()
+        public void ExtendedLatches_UnknownLatchAndBadFpgaPositionThrow()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             MxgAdjustmentDriver mxg = new MxgAdjustmentDriver(io);
@@ -520,7 +520,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J28_Flatness_PointsFrequenciesAndPairs()
+        public void Flatness_PointsFrequenciesAndPairs()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer(":CORR:FLAT:FREQ? 2", "2E9");
@@ -535,7 +535,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J29_ExternalIq_MeasuresTheInputLevelInIqConfiguration()
+        public void ExternalIq_MeasuresTheInputLevelInIqConfiguration()
         {
             SimulatedInstrument io = Sim.Instrument("N5182B");
             io.Answer("dm:mod:att:ext:lev?", "0.7");
@@ -558,7 +558,7 @@ namespace Tests
         [InlineData("532,540", 40000)]
         [InlineData("532", 31800)]
         [InlineData("UNT", 20000)]
-        public void J30_MicrowaveMaxFrequency_ByOptions(string options, double maxFrequency)
+        public void MicrowaveMaxFrequency_ByOptions(string options, double maxFrequency)
         {
             SimulatedInstrument io = Sim.Instrument("N5183B", options);
 

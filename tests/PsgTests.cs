@@ -10,7 +10,7 @@ namespace Tests
     public class PsgTests
     {
         [Fact]
-        public void J6_PowerOnPreset_PsgPresetsAndPollsUntilOnline()
+        public void PowerOnPreset_PsgPresetsAndPollsUntilOnline()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_Output_SetsAndReadsTheSource()
+        public void Output_SetsAndReadsTheSource()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D", "1EH,H18,HTS");
             io.Answer("source:pow?", "-5");
@@ -88,7 +88,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_Output_OptionAndModelGatedMembersDoNothingWithout()
+        public void Output_OptionAndModelGatedMembersDoNothingWithout()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "UNT");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -110,7 +110,7 @@ namespace Tests
         [InlineData("E8267D", "0", IQAutoAttenConfigEnum.Ext, false)]
         [InlineData("E8267D", "1", IQAutoAttenConfigEnum.IQ, false)]
         [InlineData("E8267D", "1", IQAutoAttenConfigEnum.Ext, true)]
-        public void J8_Output_FrequencyReattenuatesOnlyWhenDigitalAndExternal(string model, string dmState, IQAutoAttenConfigEnum config, bool reattenuated)
+        public void Output_FrequencyReattenuatesOnlyWhenDigitalAndExternal(string model, string dmState, IQAutoAttenConfigEnum config, bool reattenuated)
         {
             SimulatedInstrument io = Sim.Instrument(model);
             io.Answer(":SOUR:DM:STAT?", dmState);
@@ -127,7 +127,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_DigitalModulation_SelectsSourceAndIqAttenuation()
+        public void DigitalModulation_SelectsSourceAndIqAttenuation()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             io.Answer(":SOUR:DM:STAT?", "1");
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_DigitalModulation_CalSourceAssertsItsLatches()
+        public void DigitalModulation_CalSourceAssertsItsLatches()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -165,7 +165,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_DigitalModulation_AuxSourceSetsCirclePointAndMeasuresExternalLevel()
+        public void DigitalModulation_AuxSourceSetsCirclePointAndMeasuresExternalLevel()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             io.Answer("dm:mod:att:ext:lev?", "0.25");
@@ -181,7 +181,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_DigitalModulation_WidebandSourceNeedsItsOptionAndCleansUpAfter()
+        public void DigitalModulation_WidebandSourceNeedsItsOptionAndCleansUpAfter()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "016");
             io.Answer(":SOUR:DM:STAT?", "1");
@@ -195,7 +195,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_DigitalModulation_UnsupportedSourcesThrowAndKeepTheSource()
+        public void DigitalModulation_UnsupportedSourcesThrowAndKeepTheSource()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D", "UNT");
             io.Answer(":SOUR:DM:STAT?", "0");
@@ -211,7 +211,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_LatchesAndAbus_WritesReadsAndMeasures()
+        public void LatchesAndAbus_WritesReadsAndMeasures()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("diag:latch:sel?", "\"other\"", "IQM: GAIN");
@@ -236,7 +236,7 @@ namespace Tests
         [InlineData("C.06.10", "diag:bloc:abus:aver? 5,3.5,1")]
         [InlineData("C.05.90", "diag:bloc:abus:aver? 5,3.5")]
         [InlineData("B.07.00", "diag:bloc:abus:aver? 5,3.5")]
-        public void J10_LatchesAndAbus_AbusCommandFormByFirmware(string firmware, string averageQuery)
+        public void LatchesAndAbus_AbusCommandFormByFirmware(string firmware, string averageQuery)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("*IDN?", "Maker,E8257D,SN0001," + firmware);
@@ -249,7 +249,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_AnalogModulation_BuildsCommandsFromPathAndSource()
+        public void AnalogModulation_BuildsCommandsFromPathAndSource()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("FM:DEV?", "100000");
@@ -276,7 +276,7 @@ namespace Tests
         [InlineData(PsgAnalogModulationPathEnum.Pulm, PsgAnalogModulationSourceEnum.Ext1)]
         [InlineData(PsgAnalogModulationPathEnum.AM, PsgAnalogModulationSourceEnum.Int)]
         [InlineData(PsgAnalogModulationPathEnum.PM, PsgAnalogModulationSourceEnum.Li)]
-        public void J11_AnalogModulation_CouplingRefusedWithoutExternalPath(PsgAnalogModulationPathEnum path, PsgAnalogModulationSourceEnum source)
+        public void AnalogModulation_CouplingRefusedWithoutExternalPath(PsgAnalogModulationPathEnum path, PsgAnalogModulationSourceEnum source)
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -288,7 +288,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_CustomIq_TurnsOnWithSettingsAndFilter()
+        public void CustomIq_TurnsOnWithSettingsAndFilter()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             io.Answer("RAD:CUST:ALPH?", "0.35");
@@ -307,7 +307,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_CustomIq_AlphaOutsideZeroToOneIsRefused()
+        public void CustomIq_AlphaOutsideZeroToOneIsRefused()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -321,7 +321,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_CalArrays_WriteStoreReadAndRefresh()
+        public void CalArrays_WriteStoreReadAndRefresh()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("SERV:PRODUCTION:CAL?", "1.5", "2.5", "3.5");
@@ -350,7 +350,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_CalArrays_ReadCalFailureNamesArrayAndIndex()
+        public void CalArrays_ReadCalFailureNamesArrayAndIndex()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -370,7 +370,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_PowerLevels_VerniersAndMaxSpecPower()
+        public void PowerLevels_VerniersAndMaxSpecPower()
         {
             SimulatedInstrument io = PowerInstrument("E8257D", "520");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -392,7 +392,7 @@ namespace Tests
         [Theory]
         [InlineData("E8267D", "", 10, 12.5, 15, 5, 0)]
         [InlineData("E8257D", "550", 10, 15, 20, 5, 0)]
-        public void J14_PowerLevels_VerniersByModelAndOptions(string model, string options, double noModVer, double medRange, double highRange, double noModOff, double lowRange)
+        public void PowerLevels_VerniersByModelAndOptions(string model, string options, double noModVer, double medRange, double highRange, double noModOff, double lowRange)
         {
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(PowerInstrument(model, options));
 
@@ -406,7 +406,7 @@ namespace Tests
         [Theory]
         [InlineData("1", new[] { "source:pow 15 dbm", "pow:att:auto 0", "pow:att:auto 0", ":POW:ALC:LEV 0 dBm" })]
         [InlineData("0", new[] { "pow:att:auto 0", ":POW:ALC:LEV 0 dBm" })]
-        public void J14_PowerLevels_SetVernierOnStepAttenuatorUnitsHoldsTheAttenuator(string autoAtten, string[] commands)
+        public void PowerLevels_SetVernierOnStepAttenuatorUnitsHoldsTheAttenuator(string autoAtten, string[] commands)
         {
             SimulatedInstrument io = PowerInstrument("E8257D", "1E1");
             io.Answer("pow:att:auto?", autoAtten);
@@ -432,7 +432,7 @@ namespace Tests
         [InlineData("E8257D", "520,H18", "VUF140", 1000, true, "NORM", 18)]
         [InlineData("E8257D", "520,HTS,1EM", "VUF140", 5000, true, "NORM", 21.5)]
         [InlineData("E8257D", "520,HAR", "VUF140", 5000, true, "LNO", 16)]
-        public void J14_PowerLevels_MaxSpecPowerByOptionsFirmwareAndPath(string model, string options, string firmware, double freq, bool force, string state, double expected)
+        public void PowerLevels_MaxSpecPowerByOptionsFirmwareAndPath(string model, string options, string firmware, double freq, bool force, string state, double expected)
         {
             SimulatedInstrument io = PowerInstrument(model, options, firmware);
             io.Answer("FREQ:LBP?", state);
@@ -443,7 +443,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_ModuleHeaders_ReadFieldsOfTheBoardsCard()
+        public void ModuleHeaders_ReadFieldsOfTheBoardsCard()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             io.Answer("serv:prod:card:data? \"CPU\"", "\"OPT 113,E8257D-113,US1234,V160\"");
@@ -456,7 +456,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_ModuleHeaders_UnknownBoardAndSilentCardThrow()
+        public void ModuleHeaders_UnknownBoardAndSilentCardThrow()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -469,7 +469,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_Adjustments_SendTheirCommands()
+        public void Adjustments_SendTheirCommands()
         {
             SimulatedInstrument io = Sim.Instrument("E8257D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -482,7 +482,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_IqCirclePoint_WritesDacAndPolarityLatches()
+        public void IqCirclePoint_WritesDacAndPolarityLatches()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -504,7 +504,7 @@ namespace Tests
         [InlineData(6, "0,0,2047,1")]
         [InlineData(7, "1447,2,1447,1")]
         [InlineData(8, "0,0,0,0")]
-        public void J17_IqCirclePoint_PositionsAndPolarities(int position, string latches)
+        public void IqCirclePoint_PositionsAndPolarities(int position, string latches)
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);
@@ -515,7 +515,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_IqCirclePoint_InvalidPositionThrowsBeforeWriting()
+        public void IqCirclePoint_InvalidPositionThrowsBeforeWriting()
         {
             SimulatedInstrument io = Sim.Instrument("E8267D");
             PsgAdjustmentDriver psg = new PsgAdjustmentDriver(io);

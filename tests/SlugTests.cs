@@ -19,7 +19,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J31_Output_SetsAndReadsTheSource()
+        public void Output_SetsAndReadsTheSource()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CalibrATE:SOURce:FREQuency?", "2.5E9");
@@ -66,7 +66,7 @@ namespace Tests
         [InlineData("504", 3900.1, 10)]
         [InlineData("P03", 6000, 10)]
         [InlineData("503,H28", 2800, 350)]
-        public void J31_Output_FrequencyLimitsByOptions(string options, double maxFrequency, double minFrequency)
+        public void Output_FrequencyLimitsByOptions(string options, double maxFrequency, double minFrequency)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("*OPT?", options);
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J32_Latches_WriteReadLockAndAttenuate()
+        public void Latches_WriteReadLockAndAttenuate()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CALibrate:SOURce:LATCh? \"X\"", "7");
@@ -113,7 +113,7 @@ namespace Tests
         [InlineData(-1, "SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"CRFS OUTPUT_ATTEN_ROUTING_0\",7", null)]
         [InlineData(0, "SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"CRFS OUTPUT_ATTEN_ROUTING_0\",9", "SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"CRFS OUTPUT_ATTEN_0\",1023")]
         [InlineData(121, "SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"CRFS OUTPUT_ATTEN_ROUTING_0\",9", "SERVice:CALibrate:SOURce:LATCh:WRITe:INTeger \"CRFS OUTPUT_ATTEN_0\",0")]
-        public void J32_Latches_AttenStepRoutingAndTable(int step, string routing, string attenuation)
+        public void Latches_AttenStepRoutingAndTable(int step, string routing, string attenuation)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             SlugAdjustmentDriver slug = Slug(io);
@@ -133,7 +133,7 @@ namespace Tests
         [InlineData("SRCC IQ_Q_GAIN_DAC", "SERVice:CAL:SOURce:DAC:QGAin")]
         [InlineData("SRCC FELDSPAR_I_GAIN", "SERVice:CAL:SOURce:FELDspar:IGAin")]
         [InlineData("SRCC FELDSPAR_Q_GAIN", "SERVice:CAL:SOURce:FELDspar:QGAin")]
-        public void J32_Latches_NamedIqLatchesUseTheirOwnCommands(string latch, string command)
+        public void Latches_NamedIqLatchesUseTheirOwnCommands(string latch, string command)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             SlugAdjustmentDriver slug = Slug(io);
@@ -146,7 +146,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J32_Latches_GainValuesAreCachedAndOffsetsKeptAcrossTheRatioWrite()
+        public void Latches_GainValuesAreCachedAndOffsetsKeptAcrossTheRatioWrite()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CAL:SOURce:IOFFset?", "12");
@@ -165,7 +165,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J33_Abus_SettlesOnANewNodeAndReads()
+        public void Abus_SettlesOnANewNodeAndReads()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CALibrate:SOURce:ABUS?", "0.25");
@@ -184,7 +184,7 @@ namespace Tests
         [InlineData("10.5", true)]
         [InlineData("-10", false)]
         [InlineData("ERR", true)]
-        public void J33_Abus_UnleveledBeyondTenOrOnABadRead(string reading, bool unleveled)
+        public void Abus_UnleveledBeyondTenOrOnABadRead(string reading, bool unleveled)
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CALibrate:SOURce:ABUS?", reading);
@@ -195,7 +195,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J34_CalArrays_WriteReadStoreAndRefresh()
+        public void CalArrays_WriteReadStoreAndRefresh()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CALibrate:SOURce:CAL? \"SRC_NOM_VERNIER_POWER\",1", "1500");
@@ -257,7 +257,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J34_CalArrays_WriteCalRetriesAFailedWrite()
+        public void CalArrays_WriteCalRetriesAFailedWrite()
         {
             FirstWriteFails io = new FirstWriteFails();
             SlugAdjustmentDriver slug = new SlugAdjustmentDriver(new SimulatedInstrument());
@@ -269,7 +269,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J34_CalArrays_TwoDimArrayRowsFollowTheFrequencyIndexSize()
+        public void CalArrays_TwoDimArrayRowsFollowTheFrequencyIndexSize()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERVice:CALibrate:SOURce:CAL:ARRay:SIZE? \"SRC_FREQUENCY_INDEX\"", "2");
@@ -286,7 +286,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J35_Cards_ReadWriteHeadersAndSerialNumbers()
+        public void Cards_ReadWriteHeadersAndSerialNumbers()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERV:CARD?", "EMPTY,0,0,0");
@@ -306,7 +306,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J35_Cards_CarrierSerialNumberScansTheCardsOnItsOwn()
+        public void Cards_CarrierSerialNumberScansTheCardsOnItsOwn()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             io.Answer("SERV:CARD?", "EMPTY,0,0,0");
@@ -318,7 +318,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J36_Host_SendsHostCommands()
+        public void Host_SendsHostCommands()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             SlugAdjustmentDriver slug = Slug(io);
@@ -332,7 +332,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J37_ExtSource_SelectsPathAndArrayField()
+        public void ExtSource_SelectsPathAndArrayField()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             EXTSourceAdjustmentDriver ext = new EXTSourceAdjustmentDriver(io);
@@ -348,7 +348,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J37_ExtSource_UnknownPathAndArrayNameThrow()
+        public void ExtSource_UnknownPathAndArrayNameThrow()
         {
             SimulatedInstrument io = new SimulatedInstrument();
             EXTSourceAdjustmentDriver ext = new EXTSourceAdjustmentDriver(io);
