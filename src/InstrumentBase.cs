@@ -96,7 +96,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 		public virtual int TimeOut_ms
 		{
 			get { return Convert.ToInt32(DirectIO.TimeOutmSec); }
-			set { DirectIO.TimeOutmSec = (double)value; }
+			set { DirectIO.TimeOutmSec = value; }
 		}
 
 		#region Common Instrument Interface
@@ -111,15 +111,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 			WriteDevice("*RST");
 			// Waits for the reset to finish before returning; the reply itself is discarded.
 			WriteDevice("*OPC?");
-			string tmp = ReadDevice();
+			ReadDevice();
 		}
 
 
 		public virtual string GetError()
 		{
-			string errReading = "";
-			errReading = QueryDevice(":SYST:ERR?");
-			return errReading;
+			return QueryDevice(":SYST:ERR?");
 		}// end GetError
 
 		public virtual string GetErrorText()
@@ -187,11 +185,9 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 		{
 					try
 					{
-						string opcRespStr = "";
-
 						// Any exception from the query, not only a timeout, is logged as a timeout
 						// and gives false.
-						opcRespStr = QueryDevice("*OPC?");
+						QueryDevice("*OPC?");
 						return true;
 					}
 					catch
@@ -232,15 +228,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 					// send the OPC
 					// if it is not sent, then send it
 					// else if it is sent, then check the read
-					string opcRespStr = "";
-
 					if (!opcSent)
 					{
 						WriteDevice("*OPC?");
 						opcSent = true;
 					}
 
-					opcRespStr = ReadDevice();
+					ReadDevice();
 					opcResult = true;
 				}
 				catch
