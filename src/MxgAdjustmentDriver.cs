@@ -51,7 +51,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             get
             {
                 WriteDevice(":POW:ATT:AUTO?");
-                return (ReadDevice() == "1" ? true : false);
+                return ReadDevice() == "1";
             }
             set
             {
@@ -119,7 +119,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public override double Frequency_MHz
         {
             // The instrument reports Hz, and dividing by 1e6 gives MHz.
-            get { string freqString = QueryDevice(string.Format("SOURce:FREQuency?")); return (Convert.ToDouble(freqString, CultureInfo.InvariantCulture) / 1e6); }
+            get { string freqString = QueryDevice("SOURce:FREQuency?"); return (Convert.ToDouble(freqString, CultureInfo.InvariantCulture) / 1e6); }
             set
             {
                 double freq = value * 1e6;
@@ -153,7 +153,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // served from the field.
                 if (mFrequencyMax_MHz == 0)
                 {
-                    string retString = QueryDevice(string.Format(":SOURce:FREQuency:CENTer? MAX"));
+                    string retString = QueryDevice(":SOURce:FREQuency:CENTer? MAX");
                     mFrequencyMax_MHz = Convert.ToDouble(retString, CultureInfo.InvariantCulture) / 1e6;
                 }
                 return mFrequencyMax_MHz;
@@ -171,7 +171,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // served from the field.
                 if (mFrequencyMin_MHz == 0)
                 {
-                    string retString = QueryDevice(string.Format(":SOURce:FREQuency:CENTer? MIN"));
+                    string retString = QueryDevice(":SOURce:FREQuency:CENTer? MIN");
                     mFrequencyMin_MHz = Convert.ToDouble(retString, CultureInfo.InvariantCulture) / 1e6;
                 }
                 return mFrequencyMin_MHz;
@@ -230,12 +230,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string retString = "";
-                double retValue = 0;
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Query Arb Run Time Scaling factor in %");
-                retString = QueryDevice(":RAD:ARB:RSCALING?");
-                retValue = Convert.ToDouble(retString, CultureInfo.InvariantCulture);
-                return retValue;
+                return Convert.ToDouble(QueryDevice(":RAD:ARB:RSCALING?"), CultureInfo.InvariantCulture);
             }
             set
             {
@@ -253,9 +249,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string retString = "";
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Query status of Dual Arb waveform play back state");
-                retString = QueryDevice(":RAD:ARB:STAT?");
+                string retString = QueryDevice(":RAD:ARB:STAT?");
                 // "0" is tested before "1", so a reply containing both characters reads as OFF.
                 if (retString.Contains("0"))
                 {
@@ -296,20 +291,15 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string retString = "";
-                double retValue = 0;
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Query source for its baseband frequency offset in MHz.");
-                retString = QueryDevice(":RAD:ARB:BAS:FREQ:OFFSET?");
-                retValue = Convert.ToDouble(retString, CultureInfo.InvariantCulture) / 1e6;
-                return retValue;
+                return Convert.ToDouble(QueryDevice(":RAD:ARB:BAS:FREQ:OFFSET?"), CultureInfo.InvariantCulture) / 1e6;
             }
             set
             {
                 // The unit goes with the command, so the value is in MHz. The getter receives Hz
                 // and divides by 1e6.
-                string freqHzString = "MHz";
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Set baseband frequency offset value in MHz.");
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:BAS:FREQ:OFFSET {0} {1}", value, freqHzString));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:BAS:FREQ:OFFSET {0} MHz", value));
             }
         }
         /// <summary>
@@ -346,19 +336,14 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string retString = "";
-                double retValue = 0;
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Query source for for current Arb clock rate in MHz.");
-                retString = QueryDevice(":RAD:DMOD:ARB:SCLOCK:RATE?");
-                retValue = Convert.ToDouble(retString, CultureInfo.InvariantCulture) / 1e6;
-                return retValue;
+                return Convert.ToDouble(QueryDevice(":RAD:DMOD:ARB:SCLOCK:RATE?"), CultureInfo.InvariantCulture) / 1e6;
             }
             set
             {
                 // The value is sent in MHz. The query returns Hz and is scaled back.
-                string freqMHzString = "MHz";
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Set Arb clock rate in MHz.");
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:DMOD:ARB:SCLOCK:RATE {0} {1}", value, freqMHzString));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:DMOD:ARB:SCLOCK:RATE {0} MHz", value));
             }
         }
 
@@ -374,18 +359,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string retString = "";
-                double retValue = 0;
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Query source for for current Dual Arb Sample clock rate in MHz.");
-                retString = QueryDevice(":RAD:ARB:SCLOCK:RATE?");
-                retValue = Convert.ToDouble(retString, CultureInfo.InvariantCulture) / 1e6;
-                return retValue;
+                return Convert.ToDouble(QueryDevice(":RAD:ARB:SCLOCK:RATE?"), CultureInfo.InvariantCulture) / 1e6;
             }
             set
             {
-                string freqHzString = "MHz";
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Debug, "Set Dual Arb sample clock rate in MHz.");
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:SCLOCK:RATE {0} {1}", value, freqHzString));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, ":RAD:ARB:SCLOCK:RATE {0} MHz", value));
             }
         }
 
@@ -527,8 +507,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             // through, after the earlier elements have been written.
             foreach (double value in calArray)
             {
-                double d = (double)value;
-                WriteCal(calArrayName, y, d);
+                WriteCal(calArrayName, y, value);
                 y++;
             }
 
@@ -560,15 +539,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             //array must already exist in dst
             int i = 0;
-            double castedDbl;
             // The index runs on across sublists, so rows are stored flat and row-major. Two rows
             // of 3 go to indexes 0 to 5, matching the layout GetTwoDimCalArray reads back.
             foreach (List<double> sublist in calArray)
             {
                 foreach (double dbl in sublist)
                 {
-                    castedDbl = (double)dbl;
-                    WriteCal(calArrayName, i, castedDbl);
+                    WriteCal(calArrayName, i, dbl);
                     i++;
                 }
             }
@@ -634,7 +611,6 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             List<double> retVal = new List<double>();
             double retValue;
-            double scaleFactor = 1;     //cast to double for the multiplication
 
             // The size is queried from the instrument here and not taken from the cached table.
             int calSize = GetCalArraySize(calArrayName);
@@ -643,7 +619,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // Entries that cannot be parsed follow whatever the out overload of QueryDevice
                 // yields.
                 QueryDevice(string.Format("SERV:PRODUCTION:CAL? \"{0}\",{1}", calArrayName, idx), out retValue);
-                retVal.Add(retValue * scaleFactor);
+                retVal.Add(retValue);
             }
             return retVal;
         }
@@ -958,7 +934,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         /// </summary>
         /// <param name="abusNode"> this value should be "N" nodes in the RF module [e.g. RF: EXT_PWR_IN]</param>
         /// <param name="numAverage">The number of measurement point average.</param>
-        /// <param name="period">Measurement integration period [dazed].</param>
+        /// <param name="period">Measurement integration period.</param>
         public void CalAbusNode(string abusNode, int numAverage, int period)
         {
             WriteDevice(string.Format("diag:bloc:abus \"{0}\";", abusNode));
@@ -1038,7 +1014,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public virtual void SetAtten(int atten_dB)
         {
-            double crceVal;
+            double latchValue;
             string latchName;
             // Only multiples of 5 dB are accepted. Any other value throws before a latch is
             // written. The microwave table stops at 115 dB and the RF table at 130 dB.
@@ -1048,76 +1024,76 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 switch (atten_dB)
                 {
                     case 0:
-                        crceVal = 0.0;
+                        latchValue = 0.0;
                         break;
                     case 5:
-                        crceVal = 1.0;
+                        latchValue = 1.0;
                         break;
                     case 10:
-                        crceVal = 2.0;
+                        latchValue = 2.0;
                         break;
                     case 15:
-                        crceVal = 3.0;
+                        latchValue = 3.0;
                         break;
                     case 20:
-                        crceVal = 4.0;
+                        latchValue = 4.0;
                         break;
                     case 25:
-                        crceVal = 5.0;
+                        latchValue = 5.0;
                         break;
                     case 30:
-                        crceVal = 6.0;
+                        latchValue = 6.0;
                         break;
                     case 35:
-                        crceVal = 7.0;
+                        latchValue = 7.0;
                         break;
                     case 40:
-                        crceVal = 16.0;
+                        latchValue = 16.0;
                         break;
                     case 45:
-                        crceVal = 17.0;
+                        latchValue = 17.0;
                         break;
                     case 50:
-                        crceVal = 18.0;
+                        latchValue = 18.0;
                         break;
                     case 55:
-                        crceVal = 19.0;
+                        latchValue = 19.0;
                         break;
                     case 60:
-                        crceVal = 20.0;
+                        latchValue = 20.0;
                         break;
                     case 65:
-                        crceVal = 21.0;
+                        latchValue = 21.0;
                         break;
                     case 70:
-                        crceVal = 22.0;
+                        latchValue = 22.0;
                         break;
                     case 75:
-                        crceVal = 23.0;
+                        latchValue = 23.0;
                         break;
                     case 80:
-                        crceVal = 24.0;
+                        latchValue = 24.0;
                         break;
                     case 85:
-                        crceVal = 25.0;
+                        latchValue = 25.0;
                         break;
                     case 90:
-                        crceVal = 26.0;
+                        latchValue = 26.0;
                         break;
                     case 95:
-                        crceVal = 27.0;
+                        latchValue = 27.0;
                         break;
                     case 100:
-                        crceVal = 28.0;
+                        latchValue = 28.0;
                         break;
                     case 105:
-                        crceVal = 29.0;
+                        latchValue = 29.0;
                         break;
                     case 110:
-                        crceVal = 30.0;
+                        latchValue = 30.0;
                         break;
                     case 115:
-                        crceVal = 31.0;
+                        latchValue = 31.0;
                         break;
                     default:
                         throw new Exception("bad atten value in MxgAdjustmentDriver.SetAtten");
@@ -1129,98 +1105,98 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 switch (atten_dB)
                 {
                     case 0:
-                        crceVal = 255.0;
+                        latchValue = 255.0;
                         break;
                     case 5:
-                        crceVal = 253.0;
+                        latchValue = 253.0;
                         break;
                     case 10:
-                        crceVal = 125.0;
+                        latchValue = 125.0;
                         break;
                     case 15:
-                        crceVal = 249.0;
+                        latchValue = 249.0;
                         break;
                     case 20:
-                        crceVal = 121.0;
+                        latchValue = 121.0;
                         break;
                     case 25:
-                        crceVal = 185.0;
+                        latchValue = 185.0;
                         break;
                     case 30:
-                        crceVal = 57.0;
+                        latchValue = 57.0;
                         break;
                     case 35:
-                        crceVal = 233.0;
+                        latchValue = 233.0;
                         break;
                     case 40:
-                        crceVal = 105.0;
+                        latchValue = 105.0;
                         break;
                     case 45:
-                        crceVal = 169.0;
+                        latchValue = 169.0;
                         break;
                     case 50:
-                        crceVal = 41.0;
+                        latchValue = 41.0;
                         break;
                     case 55:
-                        crceVal = 217.0;
+                        latchValue = 217.0;
                         break;
                     case 60:
-                        crceVal = 89.0;
+                        latchValue = 89.0;
                         break;
                     case 65:
-                        crceVal = 153.0;
+                        latchValue = 153.0;
                         break;
                     case 70:
-                        crceVal = 25.0;
+                        latchValue = 25.0;
                         break;
                     case 75:
-                        crceVal = 201.0;
+                        latchValue = 201.0;
                         break;
                     case 80:
-                        crceVal = 73.0;
+                        latchValue = 73.0;
                         break;
                     case 85:
-                        crceVal = 137.0;
+                        latchValue = 137.0;
                         break;
                     case 90:
-                        crceVal = 9.0;
+                        latchValue = 9.0;
                         break;
                     case 95:
-                        crceVal = 209.0;
+                        latchValue = 209.0;
                         break;
                     case 100:
-                        crceVal = 81.0;
+                        latchValue = 81.0;
                         break;
                     case 105:
-                        crceVal = 145.0;
+                        latchValue = 145.0;
                         break;
                     case 110:
-                        crceVal = 17.0;
+                        latchValue = 17.0;
                         break;
                     case 115:
-                        crceVal = 193.0;
+                        latchValue = 193.0;
                         break;
                     case 120:
-                        crceVal = 65.0;
+                        latchValue = 65.0;
                         break;
                     case 125:
-                        crceVal = 129.0;
+                        latchValue = 129.0;
                         break;
                     case 130:
-                        crceVal = 1.0;
+                        latchValue = 1.0;
                         break;
                     default:
                         // On the RF path, any negative attenuation maps to one fixed latch value
                         // and does not throw.
                         if (atten_dB < 0)
-                            crceVal = 254.0;
+                            latchValue = 254.0;
                         else
                             throw new Exception("bad atten value in MxgAdjustmentDriver.SetAtten");
                         break;
                 }
             }
             // The latch code is written through WriteLatch, so it uses the latch selection cache.
-            this.WriteLatch(latchName, crceVal);
+            this.WriteLatch(latchName, latchValue);
         }
         #endregion Methods - Misc
 
@@ -1257,7 +1233,6 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             bool connectionGood = false;
             DateTime startTime = DateTime.Now;
 
-            connectionGood = false;
             // This fixed 10 s wait comes before any polling. The instrument is restarting and
             // would not answer earlier.
             MiscUtils.sleep(10000);
