@@ -86,7 +86,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                mAttenLevel_dB = (value);
+                mAttenLevel_dB = value;
                 // The attenuator is held before the value is written so the instrument keeps the
                 // requested attenuation instead of picking its own.
                 AttenHoldState = true;
@@ -215,7 +215,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                     IQAutoAttenConfiguration = sd.IQAutoAttenConfigEnum.Ext;  // Set EXt atten control to "on".
                     // Reading this property runs the external-level measurement; the value is
                     // discarded and the read is kept for its effect on the instrument.
-                    double temp = IQExtInputRms; // Send command to ensure proper RMS value
+                    double inputRms = IQExtInputRms; // Send command to ensure proper RMS value
                     // Turning auto attenuation off and then on makes the instrument recompute the
                     // IQ attenuation from the level just measured.
                     IQAttenState = sd.IQAttenEnum.Off;
@@ -417,7 +417,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 // reports off and the setter does nothing.
                 if (OptionPresent("1EH") || OptionPresent("HEH"))
                 {
-                    return (QueryDevice(string.Format("source:lbfilter?")).Contains("1"));
+                    return (QueryDevice("source:lbfilter?").Contains("1"));
                 }
                 else
                 {
@@ -515,8 +515,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string temp = QueryDevice(string.Format("SOURce:FREQuency?"));
-                return System.Convert.ToDouble(temp, CultureInfo.InvariantCulture) / 1E6;
+                string freqString = QueryDevice("SOURce:FREQuency?");
+                return System.Convert.ToDouble(freqString, CultureInfo.InvariantCulture) / 1E6;
             }
             set
             {
@@ -718,10 +718,9 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                double doubleValue = value;
                 // Alpha must be within 0.0 to 1.0 inclusive; anything else throws and nothing is
                 // written.
-                if (doubleValue <= 1.0 & doubleValue >= 0.0)
+                if (value <= 1.0 & value >= 0.0)
                 {
                     WriteDevice(string.Format(CultureInfo.InvariantCulture, "RAD:CUST:ALPH {0}", value));
                 }
@@ -790,7 +789,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             // Not knowing all flow of usage.
             // May need to hardwire switch event to "immediate" 
             // would make the command not set latches
-            int switchEvent = (int)1;  // 0=Immediate 1=GateStart 2=Gateend 3=Gate
+            int switchEvent = 1;  // 0=Immediate 1=GateStart 2=Gateend 3=Gate
 
             // required delay before select, source double meas network 
             // (see SS_Spec instrument driver's ABUS.map_simple calcAvgAbusMap)
@@ -868,12 +867,12 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             WriteDevice(string.Format(CultureInfo.InvariantCulture, "RAD:CUST:SRATE {0} SPS", symRate_Hz));
             // All settings are sent before the state is turned on, and the call waits for the
             // instrument to finish.
-            WriteDevice(string.Format("RAD:CUST:STAT ON"));
+            WriteDevice("RAD:CUST:STAT ON");
             OperationComplete();
         }
         public void TurnOffRealTimeCustomIQMod()
         {
-            WriteDevice(string.Format("RAD:CUST:STAT OFF"));
+            WriteDevice("RAD:CUST:STAT OFF");
         }
         #endregion
 
@@ -898,8 +897,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             int kIndex = 0;
             foreach (double value in calArray)
             {
-                double doubleValue = (double)value;
-                WriteCal(calArrayName, kIndex, doubleValue);
+                WriteCal(calArrayName, kIndex, value);
                 kIndex++;
             }
 
@@ -930,8 +928,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             {
                 foreach (double yPoint in xLine)
                 {
-                    double doubleValue = (double)yPoint;
-                    WriteCal(calArrayName, kIndex, doubleValue);
+                    WriteCal(calArrayName, kIndex, yPoint);
                     kIndex++;
                 }
             }
@@ -1008,10 +1005,10 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public int GetCalArraySize(string calArrayName)
         {
             string strCmd = string.Format("SERV:PROD:CAL:SIZE? \"{0}\"", calArrayName);
-            string strPstCodeSize = QueryDevice(strCmd);
+            string strArraySize = QueryDevice(strCmd);
             // A reply that is not a plain integer throws a FormatException.
-            int codeSize = Int32.Parse(strPstCodeSize);
-            return codeSize;
+            int arraySize = Int32.Parse(strArraySize);
+            return arraySize;
         }
 
         #endregion
@@ -1146,7 +1143,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
             // Reads the SiHc module's header firmware field ("VUF160") and takes the three digits
             // after "VUF" as a number.
-            bool fwGt150 = System.Convert.ToInt16(this.ModuleVuf(sd.PsgBoardNameEnum.SiHc).Substring(3, 3)) >= 150 ? true : false;
+            bool fwGt150 = System.Convert.ToInt16(this.ModuleVuf(sd.PsgBoardNameEnum.SiHc).Substring(3, 3)) >= 150;
 
             // The per-option tables below apply unless firmware is at least 150, the frequency is
             // at or below 3200 MHz and the unit counts as high power; only that last case uses the
@@ -2004,8 +2001,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             mAbusNode = "";
 
             bool isOnLine = false;
-            DateTime timeNow = System.DateTime.Now;
-            isOnLine = false;
+            DateTime startTime = System.DateTime.Now;
             // The instrument is unreachable for a while after the power-on preset, so polling
             // starts only after 10 s.
             MiscUtils.sleep(10000); // this device takes some time to come back after present power on 
@@ -2021,7 +2017,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
                 // Polling gives up 120 s after the start time, which is taken before the 10 s
                 // wait.
-                if ((DateTime.Now - timeNow).TotalMilliseconds > 120000)
+                if ((DateTime.Now - startTime).TotalMilliseconds > 120000)
                 {
                     string errMsg = "Error during DUT Power On Preset.  Failed to reestablish connection to DUT.";
                     LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Summary, errMsg);
