@@ -116,13 +116,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             get
             {
-                string getme = QueryDevice(String.Format("SERVice:CALibrate:SOURce:FREQuency?"));
-                return Convert.ToDouble(getme, CultureInfo.InvariantCulture) / 1E6;
+                string freqString = QueryDevice("SERVice:CALibrate:SOURce:FREQuency?");
+                return Convert.ToDouble(freqString, CultureInfo.InvariantCulture) / 1E6;
             }
             set
             {
-                double convert = value * 1E6;
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:FREQuency {0}", convert));
+                double freq_Hz = value * 1E6;
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "SERVice:CALibrate:SOURce:FREQuency {0}", freq_Hz));
                 mFrequency_MHz = value;
             }
         }
@@ -197,9 +197,6 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 double iValue = ReadLatch("SRCC OFFSET_DAC_I");
                 double qValue = ReadLatch("SRCC OFFSET_DAC_Q");
                 WriteDevice("SERVice:CAL:SOURce:IMBalance " + value.ToString(CultureInfo.InvariantCulture));
-                if (mIQVirtualGain != "")
-                {
-                }
                 WriteLatch("SRCC OFFSET_DAC_I", iValue);
                 WriteLatch("SRCC OFFSET_DAC_Q", qValue);
                 // The instrument is never queried for this value; ReadLatch returns this cached
@@ -294,7 +291,6 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         /// </summary>
         public double ReadAbus(string abusName, int numSamples, double period, double delayMs)
         {
-            int waitTime = (int)period;
             double retVal = -999;
             int minDelay = 10;
 
@@ -302,7 +298,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             if (abusName != mAbusNode)
             {
 
-                read_val = QueryDevice(string.Format("SERVice:CALibrate:SOURce:ABUS? \"{0}\",{1},{2},1",
+                QueryDevice(string.Format("SERVice:CALibrate:SOURce:ABUS? \"{0}\",{1},{2},1",
                                         abusName, 1, 0));
                 MiscUtils.sleep(Math.Max((int)delayMs, minDelay));
             }
@@ -432,13 +428,13 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public void StoreCalToEeprom()
         {
-            WriteDevice(string.Format("SERVice:CALibrate:SOURce:WRITe:EEPRom:CAL"));
+            WriteDevice("SERVice:CALibrate:SOURce:WRITe:EEPRom:CAL");
         }
 
         public void StoreCal(string calArrayName)
         {
             // "ALL" is sent as -1; any other name is passed through unquoted.
-            if (calArrayName == "ALL") WriteDevice(string.Format("SERVice:CALibrate:STORe -1"));
+            if (calArrayName == "ALL") WriteDevice("SERVice:CALibrate:STORe -1");
             else WriteDevice(string.Format("SERV:CAL:STOR {0}", calArrayName));
         }
 
@@ -506,8 +502,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public List<double> GetCalArray(string calArrayName)
         {
-            List<double> calArray = new List<double>();
-            calArray = GetCalRow(calArrayName, 0, GetCalArraySize(calArrayName));
+            List<double> calArray = GetCalRow(calArrayName, 0, GetCalArraySize(calArrayName));
             return calArray;
         }
         /// <summary>
@@ -518,12 +513,11 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         public List<List<double>> GetTwoDimCalArray(string calArrayName)
         {
             List<List<double>> calArray = new List<List<double>>();
-            int offsetIndex = GetCalArraySize("SRC_FREQUENCY_INDEX");
-            int numRows = GetCalArraySize(calArrayName)/offsetIndex;
-            for (int index2=0; index2<numRows; index2++)
+            int rowLength = GetCalArraySize("SRC_FREQUENCY_INDEX");
+            int numRows = GetCalArraySize(calArrayName)/rowLength;
+            for (int row=0; row<numRows; row++)
             {
-                List<double> calArrayRow = new List<double>();
-                calArrayRow = GetCalRow(calArrayName, index2 * offsetIndex, offsetIndex);
+                List<double> calArrayRow = GetCalRow(calArrayName, row * rowLength, rowLength);
                 calArray.Add(calArrayRow);
             }
             return calArray;
@@ -531,11 +525,11 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public void RestoreCalArray(string calArrayName)
         {
-            WriteDevice(string.Format("SERVice:CALibrate:SOURce:CAL:ARRay:RESTore"));
+            WriteDevice("SERVice:CALibrate:SOURce:CAL:ARRay:RESTore");
         }
         public void RefreshCals()
         {
-            WriteDevice(string.Format("SERVice:CALibrate:SOURce:CAL:REFResh"));
+            WriteDevice("SERVice:CALibrate:SOURce:CAL:REFResh");
         }
 
         public int GetCalArraySize(string calArrayName)
@@ -650,7 +644,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                 {
                     WriteLatch("CRFS OUTPUT_ATTEN_ROUTING_0", 9);
                     int index = value / 2;
-                    int[] array = { 0x3FF, 0x3FE, 0x3DE, 0x3FC, 0x3DC, 0x3BC,
+                    int[] attenCodes = { 0x3FF, 0x3FE, 0x3DE, 0x3FC, 0x3DC, 0x3BC,
                                         0x39C, 0x3F8, 0x3D8, 0x3B8, 0x398, 0x378,
                                         0x358, 0x338, 0x318, 0x3F0, 0x3D0, 0x3B0,
                                         0x390, 0x370, 0x350, 0x330, 0x1F8, 0x1D8,
@@ -660,7 +654,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
                                         0x70, 0x50, 0x30, 0x1E0, 0x1C0, 0x1A0, 
                                         0x180, 0x160, 0x140, 0x120, 0x100, 0xE0,
                                         0xC0, 0xA0, 0x80, 0x60, 0x40, 0x20, 0x0 };
-                    WriteLatch("CRFS OUTPUT_ATTEN_0", array[index]);
+                    WriteLatch("CRFS OUTPUT_ATTEN_0", attenCodes[index]);
                 }
                 LockLatch("CRFS OUTPUT_ATTEN_0");
                 LockLatch("CRFS OUTPUT_ATTEN_ROUTING_0");
@@ -691,7 +685,7 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             {
 
                 double deltaV = ReadAbus("ABUS_ALC_LOOP_INT", 1, 0, 3);
-                return (Math.Abs(deltaV) > 10) ? true : false;
+                return Math.Abs(deltaV) > 10;
 
             }
         }
@@ -728,9 +722,9 @@ namespace Agilent.Etms.MeasurementDrivers.SS
 
         public void WriteCardHeader(int bus, int slot, int sub, string header)
         {
-            string qs = bus + "," + slot + "," + sub;
-            string ws = "SERV:CARD " + qs + ", '" + header + "'";
-            WriteDevice(ws);
+            string address = bus + "," + slot + "," + sub;
+            string command = "SERV:CARD " + address + ", '" + header + "'";
+            WriteDevice(command);
         }
         
 
@@ -742,8 +736,8 @@ namespace Agilent.Etms.MeasurementDrivers.SS
         {
             WriteDevice("SERV:LATCH:SEL \"" + latch + "\"");
             
-            string bin = value.ToString("X");
-            string header = "#H" + bin.PadLeft(16, '0');
+            string hex = value.ToString("X");
+            string header = "#H" + hex.PadLeft(16, '0');
             string cmd = "SERV:LATCH:VAL " + header;
             WriteDevice(cmd);
         }
