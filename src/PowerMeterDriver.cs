@@ -85,11 +85,11 @@ namespace Agilent.Etms.MeasurementDrivers.SS
             }
             set
             {
-                string temp = QueryDevice("*IDN?");
-                string [] spTemp = temp.Split(',');
+                string idn = QueryDevice("*IDN?");
+                string [] idnFields = idn.Split(',');
                 try
                 {
-                    mModel = spTemp[1].Trim();
+                    mModel = idnFields[1].Trim();
                 }
                 catch
                 {
